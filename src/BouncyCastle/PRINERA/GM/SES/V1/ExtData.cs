@@ -10,7 +10,7 @@ using System.Runtime.CompilerServices;
 
 namespace BouncyCastle.PRINERA.GM.SES.V1
 {
-    public class ExtData : Asn1Object
+    public class ExtData : Asn1Encodable
     {
         public DerObjectIdentifier ExtnID { get; set; }
         public DerBoolean Critical { get; set; } = DerBoolean.False;
@@ -34,7 +34,7 @@ namespace BouncyCastle.PRINERA.GM.SES.V1
             ExtnValue = Asn1OctetString.GetInstance(seq[2]);
         }
 
-        public static new ExtData GetInstance(Object o)
+        public static ExtData GetInstance(Object o)
         {
             if (o == null)
                 return null;
@@ -43,27 +43,14 @@ namespace BouncyCastle.PRINERA.GM.SES.V1
             return new ExtData(Asn1Sequence.GetInstance(o));
         }
 
-        /// <summary>
-        /// Equality is by object identity, and the hash code matches it.
-        /// </summary>
-        protected override bool Asn1Equals(Asn1Object asn1Object)
-        {
-            return ReferenceEquals(this, asn1Object);
-        }
-
-        protected override int Asn1GetHashCode()
-        {
-            return RuntimeHelpers.GetHashCode(this);
-        }
-
-        internal override void Encode(DerOutputStream derOut)
+        public override Asn1Object ToAsn1Object()
         {
             Asn1EncodableVector v = new Asn1EncodableVector(3)
             {
                 ExtnID,Critical,ExtnValue
             };
             DerSequence seq = new DerSequence(v);
-            derOut.WriteObject(seq);
+            return seq;
         }
     }
 }

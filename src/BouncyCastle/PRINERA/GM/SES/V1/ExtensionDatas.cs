@@ -12,7 +12,7 @@ using System.Runtime.CompilerServices;
 
 namespace BouncyCastle.PRINERA.GM.SES.V1
 {
-    public class ExtensionDatas : Asn1Object, IEnumerable<ExtData>, IEnumerable
+    public class ExtensionDatas : Asn1Encodable, IEnumerable<ExtData>, IEnumerable
     {
         public List<ExtData> DataSequece { get; set; }
         public ExtensionDatas()
@@ -45,7 +45,7 @@ namespace BouncyCastle.PRINERA.GM.SES.V1
             }
         }
 
-        public static new ExtensionDatas GetInstance(Object o)
+        public static ExtensionDatas GetInstance(Object o)
         {
             if (o == null)
                 return null;
@@ -54,24 +54,14 @@ namespace BouncyCastle.PRINERA.GM.SES.V1
             return new ExtensionDatas(Asn1Sequence.GetInstance(o));
         }
 
-        protected override bool Asn1Equals(Asn1Object asn1Object)
-        {
-            return ReferenceEquals(this, asn1Object);
-        }
-
-        protected override int Asn1GetHashCode()
-        {
-            return RuntimeHelpers.GetHashCode(this);
-        }
-
         /// <summary>
         /// An empty list encodes as an empty sequence.
         /// </summary>
-        internal override void Encode(DerOutputStream derOut)
+        public override Asn1Object ToAsn1Object()
         {
             Asn1EncodableVector v = new Asn1EncodableVector(DataSequece.Count);
             DataSequece.ForEach(s => v.Add(s));
-            derOut.WriteObject(new DerSequence(v));
+            return new DerSequence(v);
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ using System.Runtime.CompilerServices;
 
 namespace BouncyCastle.PRINERA.GM.SES.V1
 {
-    public class SES_ESPictrueInfo : Asn1Object
+    public class SES_ESPictrueInfo : Asn1Encodable
     {
         public DerIA5String Type { get; set; }
         public Asn1OctetString Data { get; set; }
@@ -31,7 +31,7 @@ namespace BouncyCastle.PRINERA.GM.SES.V1
             Height = DerInteger.GetInstance(seq[3]);
         }
 
-        public static new SES_ESPictrueInfo GetInstance(Object o)
+        public static SES_ESPictrueInfo GetInstance(Object o)
         {
             if (o == null)
                 return null;
@@ -40,23 +40,10 @@ namespace BouncyCastle.PRINERA.GM.SES.V1
             return new SES_ESPictrueInfo(Asn1Sequence.GetInstance(o));
         }
 
-        /// <summary>
-        /// Equality is by object identity, and the hash code matches it.
-        /// </summary>
-        protected override bool Asn1Equals(Asn1Object asn1Object)
-        {
-            return ReferenceEquals(this, asn1Object);
-        }
-
-        protected override int Asn1GetHashCode()
-        {
-            return RuntimeHelpers.GetHashCode(this);
-        }
-
-        internal override void Encode(DerOutputStream derOut)
+        public override Asn1Object ToAsn1Object()
         {
             // Writes the fields in the order the sequence constructor reads them.
-            derOut.WriteObject(new DerSequence(new Asn1EncodableVector(4) { Type, Data, Width, Height }));
+            return new DerSequence(new Asn1EncodableVector(4) { Type, Data, Width, Height });
         }
     }
 }

@@ -13,7 +13,7 @@ namespace BouncyCastle.PRINERA.GM.SES.V1
     /// <summary>
     /// 印章属性信息
     /// </summary>
-    public class SES_ESPropertyInfo : Asn1Object
+    public class SES_ESPropertyInfo : Asn1Encodable
     {
         /// <summary>
         /// These are the candidate values for Type, 1 and 2. Nothing here checks that Type holds
@@ -65,7 +65,7 @@ namespace BouncyCastle.PRINERA.GM.SES.V1
             ValidEnd = DerUtcTime.GetInstance(seq[5]);
         }
 
-        public static new SES_ESPropertyInfo GetInstance(Object o)
+        public static SES_ESPropertyInfo GetInstance(Object o)
         {
             if (o == null)
                 return null;
@@ -74,25 +74,12 @@ namespace BouncyCastle.PRINERA.GM.SES.V1
             return new SES_ESPropertyInfo(Asn1Sequence.GetInstance(o));
         }
 
-        /// <summary>
-        /// Equality is by object identity, and the hash code matches it.
-        /// </summary>
-        protected override bool Asn1Equals(Asn1Object asn1Object)
-        {
-            return ReferenceEquals(this, asn1Object);
-        }
-
-        protected override int Asn1GetHashCode()
-        {
-            return RuntimeHelpers.GetHashCode(this);
-        }
-
-        internal override void Encode(DerOutputStream derOut)
+        public override Asn1Object ToAsn1Object()
         {
             Asn1EncodableVector v;
             // Writes the fields in the order the sequence constructor reads them.
             v = new Asn1EncodableVector(6) { Type, Name, CertList, CreateDate, ValidStart, ValidEnd };
-            derOut.WriteObject(new DerSequence(v));
+            return new DerSequence(v);
         }
     }
 }

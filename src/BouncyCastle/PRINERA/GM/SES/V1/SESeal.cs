@@ -8,7 +8,7 @@ using System.Runtime.CompilerServices;
 
 namespace BouncyCastle.PRINERA.GM.SES.V1
 {
-    public class SESeal : Asn1Object
+    public class SESeal : Asn1Encodable
     {
         public SES_SealInfo ESealInfo { get; set; }
         public SES_SignInfo SignInfo { get; set; }
@@ -26,7 +26,7 @@ namespace BouncyCastle.PRINERA.GM.SES.V1
             SignInfo = SES_SignInfo.GetInstance(seq[1]);
         }
 
-        public static new SESeal GetInstance(Object o)
+        public static SESeal GetInstance(Object o)
         {
             if (o is SESeal)
             {
@@ -39,24 +39,11 @@ namespace BouncyCastle.PRINERA.GM.SES.V1
             return null;
         }
 
-        /// <summary>
-        /// Equality is by object identity, and the hash code matches it.
-        /// </summary>
-        protected override bool Asn1Equals(Asn1Object asn1Object)
-        {
-            return ReferenceEquals(this, asn1Object);
-        }
-
-        protected override int Asn1GetHashCode()
-        {
-            return RuntimeHelpers.GetHashCode(this);
-        }
-
-        internal override void Encode(DerOutputStream derOut)
+        public override Asn1Object ToAsn1Object()
         {
             // Writes the two parts in the order the sequence constructor reads them.
             Asn1EncodableVector v = new Asn1EncodableVector() { ESealInfo, SignInfo };
-            derOut.WriteObject(new DerSequence(v));
+            return new DerSequence(v);
         }
     }
 }

@@ -18,7 +18,7 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
     /// 需将印章制作者的基本信息采集器生成的印章制作者证书文件中的证书对象作为身份特征数据的值进行摘要哈希计算
     /// 并将计算所得Hash值作为对象。
     /// </summary>
-    public class CertDigestList : Asn1Object, IEnumerable<CertDigestObj>
+    public class CertDigestList : Asn1Encodable, IEnumerable<CertDigestObj>
     {
         private List<CertDigestObj> DataSequence;
         public CertDigestList()
@@ -89,21 +89,11 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
             return DataSequence.GetEnumerator();
         }
 
-        protected override bool Asn1Equals(Asn1Object asn1Object)
-        {
-            return Arrays.AreEqual(GetDerEncoded(), asn1Object.GetDerEncoded());
-        }
-
-        protected override int Asn1GetHashCode()
-        {
-            return Arrays.GetHashCode(GetDerEncoded());
-        }
-
         /// <summary>
         /// The vector is sized to the entry count, and an empty list encodes as an empty DER
         /// sequence.
         /// </summary>
-        internal override void Encode(DerOutputStream derOut)
+        public override Asn1Object ToAsn1Object()
         {
             Asn1EncodableVector vector = new Asn1EncodableVector(DataSequence.Count);
             foreach (CertDigestObj c in DataSequence)
@@ -111,7 +101,7 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
                 vector.Add(c);
             }
             var seq = new DerSequence(vector);
-            derOut.WriteObject(seq);
+            return seq;
         }
 
         IEnumerator IEnumerable.GetEnumerator()

@@ -8,7 +8,7 @@ using System;
 
 namespace BouncyCastle.PRINERA.GM.SES.V4
 {
-    public class CertDigestObj : Asn1Object
+    public class CertDigestObj : Asn1Encodable
     {
         /// <summary>
         /// 摘要sha256 对应oid值   DigestAlgorithmPrefix.id_Digest_SHA2_256
@@ -54,27 +54,13 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
         /// Writes Type and then Value, the order the sequence constructor expects, so the encoding
         /// parses back as the same pair.
         /// </summary>
-        internal override void Encode(DerOutputStream derOut)
+        public override Asn1Object ToAsn1Object()
         {
             Asn1EncodableVector vector = new Asn1EncodableVector(2);
             vector.Add(Type);
             vector.Add(Value);
             DerSequence seq = new DerSequence(vector);
-            derOut.WriteObject(seq);
-        }
-
-        /// <summary>
-        /// Equality is a byte-for-byte comparison of DER encodings, and the hash code comes from
-        /// the same bytes, so the two stay consistent.
-        /// </summary>
-        protected override bool Asn1Equals(Asn1Object asn1Object)
-        {
-            return Arrays.AreEqual(GetDerEncoded(), asn1Object.GetDerEncoded());
-        }
-
-        protected override int Asn1GetHashCode()
-        {
-            return Arrays.GetHashCode(GetDerEncoded());
+            return seq;
         }
     }
 }

@@ -15,7 +15,7 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
     /// <summary>
     /// 印章制作者证书列表
     /// </summary>
-    public class CertInfoList : Asn1Object, IEnumerable<Asn1OctetString>
+    public class CertInfoList : Asn1Encodable, IEnumerable<Asn1OctetString>
 	{
 		/// <summary>
 		/// The reference is readonly: each constructor assigns it once, and after that only its
@@ -82,21 +82,7 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
 			return DataSequence.GetEnumerator();
 		}
 
-		/// <summary>
-		/// Lists are equal only when their DER encodings match, which means the same strings in the
-		/// same order.
-		/// </summary>
-		protected override bool Asn1Equals(Asn1Object asn1Object)
-		{
-			return Arrays.AreEqual(GetDerEncoded(), asn1Object.GetDerEncoded());
-		}
-
-		protected override int Asn1GetHashCode()
-		{
-			return Arrays.GetHashCode(GetDerEncoded());
-		}
-
-		internal override void Encode(DerOutputStream derOut)
+		public override Asn1Object ToAsn1Object()
 		{
 			Asn1EncodableVector vector = new Asn1EncodableVector(DataSequence.Count);
 			foreach(Asn1OctetString data in DataSequence)
@@ -104,7 +90,7 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
 				vector.Add(data);
             }
 			var seq = new DerSequence(vector);
-			derOut.WriteObject(seq);
+			return seq;
 		}
 
 		IEnumerator IEnumerable.GetEnumerator()

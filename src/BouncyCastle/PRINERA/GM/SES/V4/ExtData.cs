@@ -13,7 +13,7 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
     /// 包含扩展项标识、是否关键项及扩展项的值。
     /// 同X509V3扩展项
     /// </summary>
-    public class ExtData : Asn1Object
+    public class ExtData : Asn1Encodable
 	{
         /// <summary>
         /// 扩展项标识
@@ -76,31 +76,17 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
 		}
 
 		/// <summary>
-		/// Two objects are equal when their DER encodings match byte for byte, so any Asn1Object
-		/// with the same encoding also compares equal.
-		/// </summary>
-		protected override bool Asn1Equals(Asn1Object asn1Object)
-		{
-			return Arrays.AreEqual(GetDerEncoded(), asn1Object.GetDerEncoded());
-		}
-
-		protected override int Asn1GetHashCode()
-		{
-			return Arrays.GetHashCode(GetDerEncoded());
-		}
-
-		/// <summary>
 		/// Writes the fields in the order the sequence constructor reads them, so an encoded entry
 		/// parses back field for field.
 		/// </summary>
-		internal override void Encode(DerOutputStream derOut)
+		public override Asn1Object ToAsn1Object()
 		{
 			Asn1EncodableVector v = new Asn1EncodableVector(3);
 			v.Add(ExtnID);
 			v.Add(Critical);
 			v.Add(ExtnValue);
 			DerSequence extDataSeq = new DerSequence(v);
-			derOut.WriteObject(extDataSeq);
+			return extDataSeq;
 		}
 	}
 }

@@ -15,7 +15,7 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
     /// <summary>
     /// 印章扩展数据集
     /// </summary>
-    public class ExtensionDatas : Asn1Object, IEnumerable<ExtData>
+    public class ExtensionDatas : Asn1Encodable, IEnumerable<ExtData>
 	{
         /// <summary>
         /// 扩展数据集
@@ -80,24 +80,14 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
 			return null;
 		}
 
-        protected override bool Asn1Equals(Asn1Object asn1Object)
-        {
-            return Arrays.AreEqual(GetDerEncoded(), asn1Object.GetDerEncoded());
-        }
-
-        protected override int Asn1GetHashCode()
-        {
-            return Arrays.GetHashCode(GetDerEncoded());
-        }
-
         /// <summary>
         /// An empty list encodes as an empty DER sequence.
         /// </summary>
-        internal override void Encode(DerOutputStream derOut)
+        public override Asn1Object ToAsn1Object()
         {
 			Asn1EncodableVector v = new Asn1EncodableVector(DataSequence.Count);
 			DataSequence.ForEach(s => v.Add(s));
-			derOut.WriteObject(new DerSequence(v));
+			return new DerSequence(v);
         }
 
         IEnumerator IEnumerable.GetEnumerator()

@@ -11,7 +11,7 @@ using System.Runtime.CompilerServices;
 
 namespace BouncyCastle.PRINERA.GM.SES.V4
 {
-    public class SES_CertList : Asn1Object, IAsn1Choice
+    public class SES_CertList : Asn1Encodable, IAsn1Choice
     {
         public CertInfoList Certs { get; set; }
         public CertDigestList CertDigestList { get; set; }
@@ -65,7 +65,7 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
         /// Returns Certs when it is set, otherwise CertDigestList. Encode writes whatever this
         /// returns.
         /// </summary>
-        public Asn1Object Get()
+        public Asn1Encodable Get()
         {
             if (Certs != null)
                 return Certs;
@@ -73,22 +73,9 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
                 return CertDigestList;
         }
 
-        /// <summary>
-        /// Equality is by object identity, and the hash code matches it.
-        /// </summary>
-        protected override bool Asn1Equals(Asn1Object asn1Object)
+        public override Asn1Object ToAsn1Object()
         {
-            return ReferenceEquals(this, asn1Object);
-        }
-
-        protected override int Asn1GetHashCode()
-        {
-            return RuntimeHelpers.GetHashCode(this);
-        }
-
-        internal override void Encode(DerOutputStream derOut)
-        {
-            Get().Encode(derOut);
+            return Get().ToAsn1Object();
         }
     }
 }

@@ -9,7 +9,7 @@ using System.Runtime.CompilerServices;
 
 namespace BouncyCastle.PRINERA.GM.SES.V4
 {
-    public class SES_ESPictureInfo : Asn1Object
+    public class SES_ESPictureInfo : Asn1Encodable
     {
         public DerIA5String Type { get; set; }
         public Asn1OctetString Data { get; set; }
@@ -41,7 +41,7 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
         /// Null gives null and an existing instance is returned unchanged. Anything else must be
         /// accepted by Asn1Sequence.GetInstance.
         /// </summary>
-        public static new SES_ESPictureInfo GetInstance(Object o)
+        public static SES_ESPictureInfo GetInstance(Object o)
         {
             if (o == null)
                 return null;
@@ -49,7 +49,7 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
                 return (SES_ESPictureInfo)o;
             return new SES_ESPictureInfo(Asn1Sequence.GetInstance(o));
         }
-        internal override void Encode(DerOutputStream derOut)
+        public override Asn1Object ToAsn1Object()
         {
             Asn1EncodableVector v = new Asn1EncodableVector(4);
             v.Add(Type);
@@ -57,21 +57,8 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
             v.Add(Width);
             v.Add(Height);
             DerSequence seq = new DerSequence(v);
-            derOut.WriteObject(seq);
+            return seq;
         }
 
-        /// <summary>
-        /// Two instances are equal only when they are the same object, so pictures with identical
-        /// content compare unequal.
-        /// </summary>
-        protected override bool Asn1Equals(Asn1Object asn1Object)
-        {
-            return ReferenceEquals(this, asn1Object);
-        }
-
-        protected override int Asn1GetHashCode()
-        {
-            return RuntimeHelpers.GetHashCode(this);
-        }
     }
 }

@@ -11,7 +11,7 @@ using System.Runtime.CompilerServices;
 
 namespace BouncyCastle.PRINERA.GM.SES.V4
 {
-    public class SES_ESPropertyInfo : Asn1Object
+    public class SES_ESPropertyInfo : Asn1Encodable
     {
         /// <summary>
         /// These are the selector values for CertListType, 1 and 2, the same numbers
@@ -56,7 +56,7 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
             ValidEnd = DerGeneralizedTime.GetInstance(seq[6]);
         }
 
-        public static new SES_ESPropertyInfo GetInstance(Object o)
+        public static SES_ESPropertyInfo GetInstance(Object o)
         {
             if (o == null)
                 return null;
@@ -66,24 +66,11 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
         }
 
         /// <summary>
-        /// Equality is by object identity, and the hash code matches it.
-        /// </summary>
-        protected override bool Asn1Equals(Asn1Object asn1Object)
-        {
-            return ReferenceEquals(this, asn1Object);
-        }
-
-        protected override int Asn1GetHashCode()
-        {
-            return RuntimeHelpers.GetHashCode(this);
-        }
-
-        /// <summary>
         /// Writes the fields in the order the sequence constructor reads them. CertList encodes as
         /// the chosen list alone, with no selector of its own, so a reader needs CertListType to
         /// interpret it.
         /// </summary>
-        internal override void Encode(DerOutputStream derOut)
+        public override Asn1Object ToAsn1Object()
         {
             Asn1EncodableVector v = new Asn1EncodableVector(7);
             v.Add(Type);
@@ -94,7 +81,7 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
             v.Add(ValidStart);
             v.Add(ValidEnd);
             DerSequence seq = new DerSequence(v);
-            derOut.WriteObject(seq);
+            return seq;
         }
     }
 }

@@ -9,7 +9,7 @@ using System;
 
 namespace BouncyCastle.PRINERA.GM.SES.V4
 {
-    public class SES_Header : Asn1Object
+    public class SES_Header : Asn1Encodable
     {
         /// <summary>
         /// V4 is version number 4. ESID is the identifier string that Encode writes into every
@@ -41,7 +41,7 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
         }
 
 
-        public static new SES_Header GetInstance(Object o)
+        public static SES_Header GetInstance(Object o)
         {
             if (o is SES_Header)
             {
@@ -54,30 +54,14 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
             return null;
         }
 
-        /// <summary>
-        /// Any two SES_Header objects compare equal regardless of their fields. All of them return
-        /// hash code 1, which is consistent with that equality.
-        /// </summary>
-        protected override bool Asn1Equals(Asn1Object asn1Object)
-        {
-            if (asn1Object is SES_Header)
-                return true;
-            return false;
-        }
-
-        protected override int Asn1GetHashCode()
-        {
-            return 1;
-        }
-
-        internal override void Encode(DerOutputStream derOut)
+        public override Asn1Object ToAsn1Object()
         {
             Asn1EncodableVector avtor = new Asn1EncodableVector(3);
             avtor.Add(ESID);
             avtor.Add(Version);
             avtor.Add(Vid);
             DerSequence ses = new DerSequence(avtor);
-            derOut.WriteObject(ses);
+            return ses;
         }
     }
 }

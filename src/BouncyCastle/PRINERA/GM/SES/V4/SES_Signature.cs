@@ -12,7 +12,7 @@ using System.Runtime.CompilerServices;
 
 namespace BouncyCastle.PRINERA.GM.SES.V4
 {
-    public class SES_Signature : Asn1Object
+    public class SES_Signature : Asn1Encodable
     {
         public TBS_Sign ToSign { get; set; }
         public Asn1OctetString Cert { get; set; }
@@ -62,20 +62,7 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
             return new SES_Signature(Asn1Sequence.GetInstance(o));
         }
 
-        /// <summary>
-        /// Equality is by object identity, and the hash code matches it.
-        /// </summary>
-        protected override bool Asn1Equals(Asn1Object asn1Object)
-        {
-            return ReferenceEquals(this, asn1Object);
-        }
-
-        protected override int Asn1GetHashCode()
-        {
-            return RuntimeHelpers.GetHashCode(this);
-        }
-
-        internal override void Encode(DerOutputStream derOut)
+        public override Asn1Object ToAsn1Object()
         {
             Asn1EncodableVector v;
             // Capacity five leaves room for the optional timestamp. When TimeStamp is null the
@@ -86,7 +73,7 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
 
                 v.Add(TimeStamp);
             }
-            derOut.WriteObject(new DerSequence(v));
+            return new DerSequence(v);
         }
     }
 }

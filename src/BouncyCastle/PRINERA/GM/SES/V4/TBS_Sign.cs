@@ -14,7 +14,7 @@ using System.Runtime.CompilerServices;
 
 namespace BouncyCastle.PRINERA.GM.SES.V4
 {
-    public class TBS_Sign : Asn1Object
+    public class TBS_Sign : Asn1Encodable
     {
         public DerInteger Version { get; set; }
         public SESeal Seal { get; set; }
@@ -49,7 +49,7 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
             TimeInfo = DerGeneralizedTime.GetInstance(seq[2]);
             DataHash = DerBitString.GetInstance(seq[3]);
             PropertyInfo = DerIA5String.GetInstance(seq[4]);
-            if (seq.elements.Length > 5)
+            if (seq.Count > 5)
                 ExtDatas = ExtensionDatas.GetInstance(seq[5]);
         }
         /// <summary>
@@ -68,27 +68,15 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
             }
             return null;
         }
-        /// <summary>
-        /// Equality is by object identity, and the hash code matches it.
-        /// </summary>
-        protected override bool Asn1Equals(Asn1Object asn1Object)
-        {
-            return ReferenceEquals(this, asn1Object);
-        }
 
-        protected override int Asn1GetHashCode()
-        {
-            return RuntimeHelpers.GetHashCode(this);
-        }
-
-        internal override void Encode(DerOutputStream derOut)
+        public override Asn1Object ToAsn1Object()
         {
             Asn1EncodableVector v;
             // Capacity six covers the five required fields plus the optional extensions.
             v = new Asn1EncodableVector(6) { Version, Seal, TimeInfo, DataHash, PropertyInfo };
             if (ExtDatas != null)
                 v.Add(ExtDatas);
-            derOut.WriteObject(new DerSequence(v));
+            return new DerSequence(v);
         }
     }
 }

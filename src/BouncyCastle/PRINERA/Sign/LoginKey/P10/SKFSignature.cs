@@ -2,6 +2,8 @@
  * Gives Bouncy Castle the SM3withSM2 algorithm identifier and, on each request, a new calculator
  * that signs on the key with the stored device name and PIN.
  */
+using Org.BouncyCastle.Asn1.GM;
+using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Operators;
 
@@ -22,8 +24,8 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey.P10
 		{
 			get
 			{
-				var dOID = X509Utilities.GetAlgorithmOid("SM3withSM2");
-				return X509Utilities.GetSigAlgID(dOID, "SM3withSM2");
+				var dOID = GMObjectIdentifiers.sm2sign_with_sm3;
+				return new AlgorithmIdentifier(dOID);
 			}
 		}
 

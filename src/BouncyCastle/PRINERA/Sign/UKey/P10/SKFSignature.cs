@@ -4,6 +4,8 @@
  * to the token signing call.
  */
 using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.GM;
+using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Operators;
 using System;
@@ -21,8 +23,8 @@ namespace BouncyCastle.PRINERA.Sign.UKey.P10
 
         public object AlgorithmDetails {
             get {
-                DerObjectIdentifier sig = X509Utilities.GetAlgorithmOid("SM3withSM2");
-                return X509Utilities.GetSigAlgID(sig, "SM3withSM2");
+                DerObjectIdentifier sig = GMObjectIdentifiers.sm2sign_with_sm3;
+                return new AlgorithmIdentifier(sig);
             }
         }
 

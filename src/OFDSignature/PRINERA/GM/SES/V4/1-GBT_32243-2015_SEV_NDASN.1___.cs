@@ -4,7 +4,7 @@
  * signature, and SES_SealInfo holds the header, seal ID, property and picture parts. Each type is
  * read from an ASN.1 sequence by position through GetInstance and written back by Encode in the
  * same order, so a parsed object re-encodes with its fields in their original order. Equality and
- * hashing follow object identity, not content.
+ * hashing follow the DER encoding.
  */
 using Org.BouncyCastle.Asn1;
 using BouncyCastle.PRINERA.GM.SES.V4;
@@ -15,7 +15,7 @@ namespace OFDSignature.PRINERA.GM.SES.V4
     /// GM/T 0031-2014安全电子签章密码技术规范
     /// 6.2.2	电子印章数据格式
     /// </summary>
-    public class SESeal : Asn1Object
+    public class SESeal : Asn1Encodable
     {
         /// <summary>
         /// 电子印章信息数据结构
@@ -51,7 +51,7 @@ namespace OFDSignature.PRINERA.GM.SES.V4
         /// a sequence, and returns null for null input; input that is not a sequence makes
         /// Asn1Sequence.GetInstance throw.
         /// </summary>
-        public static new SESeal GetInstance(object o)
+        public static SESeal GetInstance(object o)
         {
             if (o is SESeal)
             {
@@ -66,24 +66,10 @@ namespace OFDSignature.PRINERA.GM.SES.V4
         }
 
         /// <summary>
-        /// Two seals are equal only when they are the same instance, even if their encodings match;
-        /// the hash code below uses the same identity rule, so equality and hashing stay
-        /// consistent.
-        /// </summary>
-        protected override bool Asn1Equals(Asn1Object asn1Object)
-        {
-            return ReferenceEquals(this, asn1Object);
-        }
-
-        protected override int Asn1GetHashCode()
-        {
-            return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
-        }
-        /// <summary>
         /// Wraps the four fields in a DER sequence in the order the sequence constructor reads
         /// them; changing this order would stop parsed seals from encoding back to the same layout.
         /// </summary>
-        internal override void Encode(DerOutputStream derOut)
+        public override Asn1Object ToAsn1Object()
         {
             Asn1EncodableVector tmp = new Asn1EncodableVector(4);
             tmp.Add(SealInfo);
@@ -92,10 +78,10 @@ namespace OFDSignature.PRINERA.GM.SES.V4
             tmp.Add(SignedValue);
             DerSequence signatureValue = new DerSequence(tmp);
             
-            derOut.WriteObject(signatureValue);
+            return signatureValue;
         }
     }
-    public class SES_SealInfo : Asn1Object
+    public class SES_SealInfo : Asn1Encodable
     {
         /// <summary>
         /// 文件头
@@ -135,7 +121,7 @@ namespace OFDSignature.PRINERA.GM.SES.V4
             Property = SES_ESPropertyInfo.GetInstance(seq[2]);
             Picture = SES_ESPictureInfo.GetInstance(seq[3]);
         }
-        public static new SES_SealInfo GetInstance(object o)
+        public static SES_SealInfo GetInstance(object o)
         {
             if (o is SES_SealInfo)
             {
@@ -149,16 +135,7 @@ namespace OFDSignature.PRINERA.GM.SES.V4
             return null;
         }
 
-        protected override bool Asn1Equals(Asn1Object asn1Object)
-        {
-            return ReferenceEquals(this, asn1Object);
-        }
-
-        protected override int Asn1GetHashCode()
-        {
-            return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
-        }
-        internal override void Encode(DerOutputStream derOut)
+        public override Asn1Object ToAsn1Object()
         {
             Asn1EncodableVector tmp = new Asn1EncodableVector(5);
             tmp.Add(Header);
@@ -167,7 +144,7 @@ namespace OFDSignature.PRINERA.GM.SES.V4
             tmp.Add(Picture);
             DerSequence signatureValue = new DerSequence(tmp);
 
-            derOut.WriteObject(signatureValue);
+            return signatureValue;
         }
     }
 }
