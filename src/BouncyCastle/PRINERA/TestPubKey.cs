@@ -29,10 +29,9 @@ namespace BouncyCastle.PRINERA
             var ss2 = new X509CertificateParser().ReadCertificate(certData);
             ECPublicKeyParameters pubParams = ss2.GetPublicKey() as ECPublicKeyParameters;
             var curve = pubParams.Parameters.Curve;
-            // The as cast yields null unless the key lies on SM2P256V1Curve, and reading Q would
-            // then throw a NullReferenceException.
-            var ecCurve = curve as Org.BouncyCastle.Math.EC.Custom.GM.SM2P256V1Curve;
-            var q = ecCurve.Q;
+            // The field's characteristic is the curve's prime q, which SM2P256V1Curve keeps
+            // internal in the package.
+            var q = curve.Field.Characteristic;
             var q_hex = Hex.ToHexString(q.ToByteArray());
             var a = curve.A.ToBigInteger();
             var a_hex = Hex.ToHexString(a.ToByteArray());
