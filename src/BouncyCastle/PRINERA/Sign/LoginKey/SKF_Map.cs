@@ -211,5 +211,8 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
         //解锁PIN
         [DllImport(DEFAULT_SYSTEM32_SKF_PATH)]
         public static extern UInt32 SKF_UnblockPIN(IntPtr hApplication, string szAdminPIN, string szNewUserPIN, ref UInt32 pulRetryCount);
+        //生成随机数
+        [DllImport(DEFAULT_SYSTEM32_SKF_PATH)]
+        public static extern UInt32 SKF_GenRandom(IntPtr hDev, byte[] pbRandom, int ulRandomLen);
     }
 }

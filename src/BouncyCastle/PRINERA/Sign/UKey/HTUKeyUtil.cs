@@ -139,7 +139,7 @@ namespace BouncyCastle.PRINERA.Sign.UKey
                 {
                     for (int i = 1; i < contList.Length; i++)
                     {
-                        SKF_Map.SKF_DeleteContainer(phDev,
+                        SKF_Map.SKF_DeleteContainer(phApplication,
                             Encoding.ASCII.GetBytes(contList[i]));
                     }
                 }

@@ -43,7 +43,7 @@ namespace BouncyCastle.PRINERA.Sign.UKey
         /// by reference so the native side can read its capacity and write back a length.
         /// </summary>
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern UInt32 SKF_EnumDev(int bPresent, byte[] szNameList, ref UInt32 pulSize);
+        public static extern UInt32 SKF_EnumDev(int bPresent, byte[] szNameList, out UInt32 pulSize);
 
         /// <summary>
         /// Writes the device handle into phDev; that handle is what SKF_GetDevInfo,
@@ -51,13 +51,13 @@ namespace BouncyCastle.PRINERA.Sign.UKey
         /// calls take as hDev.
         /// </summary>
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern UInt32 SKF_ConnectDev(byte[] szNameList, ref System.IntPtr phDev);
+        public static extern UInt32 SKF_ConnectDev(byte[] szNameList, out System.IntPtr phDev);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll", CallingConvention = CallingConvention.StdCall)]
         public static extern UInt32 SKF_GetDevState(byte[] szNameList, ref UInt32 pulDevState);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern UInt32 SKF_GetDevInfo(System.IntPtr hDev, ref DEVINFO pDevInfo);
+        public static extern UInt32 SKF_GetDevInfo(System.IntPtr hDev, out DEVINFO pDevInfo);
 
         /// <summary>
         /// Follows the same caller-buffer and by-reference length pattern as SKF_EnumDev, here for
@@ -65,10 +65,10 @@ namespace BouncyCastle.PRINERA.Sign.UKey
         /// for containers and files.
         /// </summary>
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern UInt32 SKF_EnumApplication(System.IntPtr hDev, byte[] szAppName, ref UInt32 pulSize);
+        public static extern UInt32 SKF_EnumApplication(System.IntPtr hDev, byte[] szAppName, out UInt32 pulSize);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern UInt32 SKF_OpenApplication(System.IntPtr hDev, byte[] szAppName, ref System.IntPtr phApplication);
+        public static extern UInt32 SKF_OpenApplication(System.IntPtr hDev, byte[] szAppName, out System.IntPtr phApplication);
 
         /// <summary>
         /// pulRetryCount is passed by reference so the native side can report a count back
@@ -76,16 +76,16 @@ namespace BouncyCastle.PRINERA.Sign.UKey
         /// caller put in the array.
         /// </summary>
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern UInt32 SKF_VerifyPIN(System.IntPtr hApplicaion, UInt32 ulPINType, byte[] szPIN, ref UInt32 pulRetryCount);
+        public static extern UInt32 SKF_VerifyPIN(System.IntPtr hApplicaion, UInt32 ulPINType, byte[] szPIN, out UInt32 pulRetryCount);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll", CallingConvention = CallingConvention.StdCall)]
         public static extern UInt32 SKF_SetLabel(System.IntPtr hDev, byte[] szLabel);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern UInt32 SKF_EnumContainer(System.IntPtr hApplication, byte[] szContainerName, ref UInt32 pulSize);
+        public static extern UInt32 SKF_EnumContainer(System.IntPtr hApplication, byte[] szContainerName, out UInt32 pulSize);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern UInt32 SKF_OpenContainer(System.IntPtr hApplication, byte[] szContainerName, ref System.IntPtr phContainer);
+        public static extern UInt32 SKF_OpenContainer(System.IntPtr hApplication, byte[] szContainerName, out System.IntPtr phContainer);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll", CallingConvention = CallingConvention.StdCall)]
         public static extern UInt32 SKF_DeleteContainer(System.IntPtr hApplication, byte[] szContainerName);
@@ -95,7 +95,7 @@ namespace BouncyCastle.PRINERA.Sign.UKey
         /// as 0 or 1; pbCert and pulCertLen follow the caller-buffer and length pattern.
         /// </summary>
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern UInt32 SKF_ExportCertificate(System.IntPtr hContainer, bool bSignFlag, byte[] pbCert, ref UInt32 pulCertLen);
+        public static extern UInt32 SKF_ExportCertificate(System.IntPtr hContainer, bool bSignFlag, byte[] pbCert, out UInt32 pulCertLen);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll", CallingConvention = CallingConvention.StdCall)]
         public static extern UInt32 SKF_GetConProperty(System.IntPtr hContainer, ref UInt32 pulConProperty);
@@ -104,14 +104,14 @@ namespace BouncyCastle.PRINERA.Sign.UKey
         public static extern UInt32 SKF_RSAPriKeyEncrypt(System.IntPtr hContainer, byte[] pbInData, UInt32 dwDataLen, byte[] pbOutData, ref UInt32 pwdOutDataLen);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern UInt32 SKF_EnumFiles(System.IntPtr hApplication, byte[] szFileList, ref UInt32 pulSize);
+        public static extern UInt32 SKF_EnumFiles(System.IntPtr hApplication, byte[] szFileList, out UInt32 pulSize);
 
         /// <summary>
         /// File names in these file calls are String, which DllImport marshals by default as a
         /// null-terminated ANSI string in the system code page, unlike the byte[] names used above.
         /// </summary>
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern UInt32 SKF_GetFileInfo(System.IntPtr hApplication, String szFileName, ref FILEATTRIBUTE pFileInfo);
+        public static extern UInt32 SKF_GetFileInfo(System.IntPtr hApplication, String szFileName, out FILEATTRIBUTE pFileInfo);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll", CallingConvention = CallingConvention.StdCall)]
         public static extern UInt32 SKF_CreateFile(System.IntPtr hApplication, String szFileName, UInt32 ulFileSize, UInt32 ulReadRights, UInt32 ulWriteRights);
@@ -123,17 +123,17 @@ namespace BouncyCastle.PRINERA.Sign.UKey
         public static extern UInt32 SKF_WriteFile(System.IntPtr hApplication, String szFileName, UInt32 ulOffset, byte[] pbData, UInt32 ulSize);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern UInt32 SKF_ReadFile(System.IntPtr hApplication, String szFileName, UInt32 ulOffset, UInt32 ulSize, byte[] pbOutData, ref UInt32 pulOutLen);
+        public static extern UInt32 SKF_ReadFile(System.IntPtr hApplication, String szFileName, UInt32 ulOffset, UInt32 ulSize, byte[] pbOutData, out UInt32 pulOutLen);
 
         /// <summary>
         /// The old and new PINs go as String here while SKF_VerifyPIN takes a byte[], so the two
         /// calls encode PINs differently: ANSI conversion here, raw bytes there.
         /// </summary>
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll")]
-        public static extern UInt32 SKF_ChangePIN(System.IntPtr hApplication, UInt32 ulPINType, string szOldPin, string szNewPin, ref UInt32 pulRetryCount);
+        public static extern UInt32 SKF_ChangePIN(System.IntPtr hApplication, UInt32 ulPINType, string szOldPin, string szNewPin, out UInt32 pulRetryCount);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll")]
-        public static extern UInt32 SKF_CreateContainer(System.IntPtr hApplication, string szContainerName, ref System.IntPtr phContainer);
+        public static extern UInt32 SKF_CreateContainer(System.IntPtr hApplication, string szContainerName, out System.IntPtr phContainer);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll")]
         public static extern UInt32 SKF_ImportRSAKeyPair(System.IntPtr hContainer, UInt32 ulSymAlgId, byte[] pbWrappedKey, UInt32 ulWrappedKeyLen, byte[] pbEncryptedData, UInt32 ulEncryptedDateLen);
@@ -148,20 +148,20 @@ namespace BouncyCastle.PRINERA.Sign.UKey
         public static extern UInt32 SKF_GenRSAKeyPair(System.IntPtr hContainer, UInt32 ulBitsLen, ref RSAPUBLICKEYBLOB pBlob);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll")]
-        public static extern UInt32 SKF_GenECCKeyPair(System.IntPtr hContainer, UInt32 ulAlgId, ref ECCPUBLICKEYBLOB pBlob);
+        public static extern UInt32 SKF_GenECCKeyPair(System.IntPtr hContainer, UInt32 ulAlgId, out ECCPUBLICKEYBLOB pBlob);
 
         /// <summary>
         /// Two overloads of one export: this one fills an ECCPUBLICKEYBLOB structure in place, and
         /// the next writes into a raw byte[]; in both, pulBlobLen carries the buffer size.
         /// </summary>
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll")]
-        public static extern UInt32 SKF_ExportPublicKey(System.IntPtr hContainer, bool bSignFlag, ref ECCPUBLICKEYBLOB pbBlob, ref uint pulBlobLen);
+        public static extern UInt32 SKF_ExportPublicKey(System.IntPtr hContainer, bool bSignFlag, out ECCPUBLICKEYBLOB pbBlob, out uint pulBlobLen);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll")]
-        public static extern UInt32 SKF_ExportPublicKey(System.IntPtr hContainer, bool bSignFlag, byte[] pbBlob, ref uint pulBlobLen);
+        public static extern UInt32 SKF_ExportPublicKey(System.IntPtr hContainer, bool bSignFlag, byte[] pbBlob, out uint pulBlobLen);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll")]
-        public static extern UInt32 SKF_DigestInit(System.IntPtr hDev, UInt32 ulAlgID, ref ECCPUBLICKEYBLOB pPubKey, byte[] pucID, int ulIDLen, ref System.IntPtr phHash);
+        public static extern UInt32 SKF_DigestInit(System.IntPtr hDev, UInt32 ulAlgID, ref ECCPUBLICKEYBLOB pPubKey, byte[] pucID, int ulIDLen, out System.IntPtr phHash);
 
         /// <summary>
         /// The byte[] form lets a caller pass null for pPubKey, which marshals as a null pointer,
@@ -178,7 +178,7 @@ namespace BouncyCastle.PRINERA.Sign.UKey
         public static extern UInt32 SKF_DigestUpdate(System.IntPtr hHash, byte[] pbData, int ulDataLen);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll")]
-        public static extern UInt32 SKF_DigestFinal(System.IntPtr hHash, byte[] pHashData, ref UInt32 pulHashLen);
+        public static extern UInt32 SKF_DigestFinal(System.IntPtr hHash, byte[] pHashData, out UInt32 pulHashLen);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll")]
         public static extern UInt32 SKF_CloseHandle(IntPtr hHandle);
@@ -188,7 +188,7 @@ namespace BouncyCastle.PRINERA.Sign.UKey
         /// handle is one from SKF_OpenContainer or SKF_CreateContainer.
         /// </summary>
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll")]
-        public static extern UInt32 SKF_ECCSignData(System.IntPtr hContainer, byte[] pbData, UInt32 ulDataLen, ref ECCSIGNATUREBLOB pSignature);
+        public static extern UInt32 SKF_ECCSignData(System.IntPtr hContainer, byte[] pbData, UInt32 ulDataLen, out ECCSIGNATUREBLOB pSignature);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll")]
         public static extern UInt32 SKF_ECCVerify(System.IntPtr hDev, ref ECCPUBLICKEYBLOB pECCPubKeyBlob, byte[] pbData, UInt32 ulDataLen, ref ECCSIGNATUREBLOB pSignature);
@@ -223,10 +223,10 @@ namespace BouncyCastle.PRINERA.Sign.UKey
         public static extern UInt32 SKF_GenRandom(IntPtr hDev, byte[] pbRandom, int ulRandomLen);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll")]
-        public static extern UInt32 SKF_ExtECCEncrypt(IntPtr hDev, ref ECCPUBLICKEYBLOB pECCPubKeyBlob, byte[] pbPlainText, int ulPlainTextLen, ref ECCCIPHERBLOB pCipherText);
+        public static extern UInt32 SKF_ExtECCEncrypt(IntPtr hDev, ref ECCPUBLICKEYBLOB pECCPubKeyBlob, byte[] pbPlainText, int ulPlainTextLen, out ECCCIPHERBLOB pCipherText);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll")]
-        public static extern UInt32 SKF_ExtECCDecrypt(IntPtr hDev, ref PECCPRIVATEKEYBLOB pECCPriKeyBlob, ref ECCCIPHERBLOB pCipherText, byte[] pbPlainText, ref UInt32 ulPlainTextLen);
+        public static extern UInt32 SKF_ExtECCDecrypt(IntPtr hDev, ref PECCPRIVATEKEYBLOB pECCPriKeyBlob, ref ECCCIPHERBLOB pCipherText, byte[] pbPlainText, out UInt32 ulPlainTextLen);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll")]
         public static extern UInt32 SKF_ImportECCKeyPair(IntPtr hContainer, ref ENVELOPEDKEYBLOB pEnvelopedKeyBlob);
@@ -250,7 +250,7 @@ namespace BouncyCastle.PRINERA.Sign.UKey
         public static extern UInt32 SKF_ImportSessionKey(IntPtr hContainer, UInt32 ulAlgId, byte[] pbWrapedData, UInt32 ulWrapedLen, ref IntPtr phKey);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll")]
-        public static extern UInt32 SKF_UnblockPIN(IntPtr hApplication, String szAdminPIN, String szNewUserPIN, ref UInt32 pulRetryCount);
+        public static extern UInt32 SKF_UnblockPIN(IntPtr hApplication, String szAdminPIN, String szNewUserPIN, out UInt32 pulRetryCount);
 
     }
 }

@@ -185,6 +185,15 @@ namespace BouncyCastle.PRINERA.Sign.UKey
         public uint WriteRights;   // 文件写权限
     }
 
+    /// <summary>
+    /// A version as GM/T 0016 writes it: a major and a minor number, one byte each.
+    /// </summary>
+    public struct VERSION
+    {
+        public byte major;
+        public byte minor;
+    }
+
     public struct DEVINFO
     {
         public VERSION Version;
