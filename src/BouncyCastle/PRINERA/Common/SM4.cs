@@ -38,14 +38,14 @@ namespace BouncyCastle.PRINERA.Common
             // Re-initialising on every call restarts from the stored IV, so an output does not
             // depend on earlier calls.
             inCipher.Reset();
-            inCipher.Init(true, parametersWithIV);
+            inCipher.Init(false, parametersWithIV);
             return inCipher.DoFinal(data);
         }
 
         public byte[] Encrypt(byte[] data)
         {
             inCipher.Reset();
-            inCipher.Init(false, parametersWithIV);
+            inCipher.Init(true, parametersWithIV);
             return inCipher.DoFinal(data);
         }
     }
