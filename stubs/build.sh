@@ -6,3 +6,4 @@ out="$1"
 here="$(cd "$(dirname "$0")" && pwd)"
 gcc -shared -fPIC -O2 -o "$out/"'C:\Windows\System32\SKFAPI20044.dll.so' "$here/skf/skf.c" -lcrypto
 cp "$out/"'C:\Windows\System32\SKFAPI20044.dll.so' "$out/"'C:\Windows\System32\mtoken_gm3000.dll.so'
+gcc -shared -fPIC -O2 -o "$out/libwininet.so" "$here/wininet/wininet.c"
