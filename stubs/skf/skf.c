@@ -109,6 +109,18 @@ static handle *new_handle(int kind, const char *path, handle *app)
     return h;
 }
 
+/* A closed handle keeps its record, marked as nothing, so a later call with it is refused. */
+static int close_handle(void *h, int kind)
+{
+    handle *p = get(h, kind);
+    if (p == NULL)
+    {
+        return SAR_INVALIDHANDLEERR;
+    }
+    p->kind = 0;
+    return SAR_OK;
+}
+
 /* ---- files of the state folder ---- */
 
 static int bad_name(const char *name)
@@ -581,13 +593,7 @@ ULONG SKF_ConnectDev(const char *szName, void **phDev)
 
 int SKF_DisConnectDev(void *hDev)
 {
-    handle *dev = get(hDev, DEV);
-    if (dev == NULL)
-    {
-        return SAR_INVALIDHANDLEERR;
-    }
-    dev->kind = 0;
-    return SAR_OK;
+    return close_handle(hDev, DEV);
 }
 
 ULONG SKF_SetLabel(void *hDev, const char *szLabel)
@@ -677,13 +683,7 @@ ULONG SKF_OpenApplication(void *hDev, const char *szAppName, void **phApplicatio
 
 int SKF_CloseApplication(void *hApplication)
 {
-    handle *app = get(hApplication, APP);
-    if (app == NULL)
-    {
-        return SAR_INVALIDHANDLEERR;
-    }
-    app->kind = 0;
-    return SAR_OK;
+    return close_handle(hApplication, APP);
 }
 
 /* Checks a PIN of the type against the stored one: a right PIN resets the retries, a wrong one
@@ -830,13 +830,7 @@ ULONG SKF_DeleteContainer(void *hApplication, const char *szContainerName)
 
 int SKF_CloseContainer(void *hContainer)
 {
-    handle *con = get(hContainer, CON);
-    if (con == NULL)
-    {
-        return SAR_INVALIDHANDLEERR;
-    }
-    con->kind = 0;
-    return SAR_OK;
+    return close_handle(hContainer, CON);
 }
 
 ULONG SKF_GenECCKeyPair(void *hContainer, ULONG ulAlgId, ECCPUBLICKEYBLOB *pBlob)
