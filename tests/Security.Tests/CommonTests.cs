@@ -67,7 +67,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void DownloadReturnsTheBodyOrNull()
+        public async Task DownloadReturnsTheBodyOrNull()
         {
             byte[] body = Encoding.UTF8.GetBytes("downloaded body");
             string url = $"http://127.0.0.1:{FreePort()}/";
@@ -82,7 +82,7 @@ namespace Security.Tests
                 });
 
                 Assert.Equal(body, HTTPInterface.Download(url + "file"));
-                serve.Wait();
+                await serve;
             }
             Assert.Null(HTTPInterface.Download($"http://127.0.0.1:{FreePort()}/file"));
         }
