@@ -109,6 +109,9 @@ namespace Security.Tests
             byte[] tbs = signature.ToSign.GetEncoded();
             verifier.BlockUpdate(tbs, 0, tbs.Length);
             Assert.True(verifier.VerifySignature(signature.Signature.GetOctets()));
+
+            signature.TimeStamp = new DerBitString(new byte[] { 7, 8 });
+            Assert.Equal(new byte[] { 7, 8 }, SES_Signature.GetInstance(signature.GetEncoded()).TimeStamp.GetOctets());
         }
 
         [Fact]

@@ -1,8 +1,8 @@
 /*
  * Holds a signature over a TBS_Sign block: the signed content, the certificate bytes, the
- * signature algorithm OID, the signature value and an optional timestamp. Reading requires exactly
- * four elements and never fills TimeStamp. Writing emits the four fields and appends TimeStamp as
- * a fifth only when it is set.
+ * signature algorithm OID, the signature value and an optional timestamp. Reading takes four
+ * elements, or five with TimeStamp as the fifth. Writing emits the four fields and appends
+ * TimeStamp as a fifth only when it is set.
  */
 using BouncyCastle.PRINERA.Reader;
 using OFDSignature.PRINERA.GM.SES.V4;
@@ -34,21 +34,23 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
         }
 
         /// <summary>
-        /// Any count other than four throws BadOFDException before a field is read. The positions
-        /// are signed content, certificate, algorithm OID and signature value.
+        /// Any count other than four or five throws BadOFDException before a field is read. The
+        /// positions are signed content, certificate, algorithm OID, signature value and timestamp.
         /// </summary>
         public SES_Signature(Asn1Sequence seq)
         {
-            if (!(seq.Count == 4))
+            if (!(seq.Count == 4 || seq.Count == 5))
                 throw new BadOFDException("签名错误");
             ToSign = TBS_Sign.GetInstance(seq[0]);
             Cert = Asn1OctetString.GetInstance(seq[1]);
             SignatureAlgID = DerObjectIdentifier.GetInstance(seq[2]);
             Signature = DerBitString.GetInstance(seq[3]);
+            if (seq.Count == 5)
+                TimeStamp = DerBitString.GetInstance(seq[4]);
         }
         /// <summary>
         /// Null gives null and an existing instance is returned unchanged. Anything else is
-        /// converted to a sequence and must have exactly four elements.
+        /// converted to a sequence and must have four or five elements.
         /// </summary>
         public static SES_Signature GetInstance(Object o)
         {
