@@ -54,6 +54,10 @@ namespace Security.Tests
             byte[] signature = signer.GenerateSignature();
 
             Assert.True(Verify((ECPublicKeyParameters)pair.Public, digest, signature));
+            var atOffset = new SM2SignerNotWithDigest();
+            atOffset.Init(false, pair.Public);
+            atOffset.BlockUpdate(Arrays.Concatenate(new byte[] { 0xFF }, digest), 1, digest.Length);
+            Assert.True(atOffset.VerifySignature(signature));
             digest[0] ^= 1;
             Assert.False(Verify((ECPublicKeyParameters)pair.Public, digest, signature));
         }

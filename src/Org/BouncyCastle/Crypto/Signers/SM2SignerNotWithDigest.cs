@@ -1,7 +1,7 @@
 /*
  * Creates and checks SM2 signatures over a value the caller has already hashed, and uses that
  * value directly as e instead of hashing a user ID and message first. Init picks the key and the
- * random source, BlockUpdate stores the 32-byte hash in msg, and GenerateSignature or
+ * random source, BlockUpdate stores the hash in msg, and GenerateSignature or
  * VerifySignature then reads msg. Calls must come in that order, and msg keeps its value until the
  * next BlockUpdate. Signatures are (r, s) pairs encoded through the IDsaEncoding given at
  * construction, which is DER by default.
@@ -112,13 +112,12 @@ namespace Org.BouncyCastle.Crypto.Signers
         }
 
         /// <summary>
-        /// Copies exactly the first 32 bytes of buf into msg whatever off and len are. The hash
-        /// must therefore start at index 0, and buf must hold at least 32 bytes or Array.Copy
-        /// throws.
+        /// Copies the len bytes of buf that start at off into msg, replacing the earlier hash.
         /// </summary>
         public virtual void BlockUpdate(byte[] buf, int off, int len)
         {
-            Array.Copy(buf, msg,32);
+            msg = new byte[len];
+            Array.Copy(buf, off, msg, 0, len);
         }
 
         /// <summary>
