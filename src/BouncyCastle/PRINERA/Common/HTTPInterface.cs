@@ -16,12 +16,14 @@ namespace BouncyCastle.PRINERA.Common
             try
             {
                 String strURL = Url;
-                WebClient objWebClient = new WebClient();
-                objWebClient.Credentials = CredentialCache.DefaultCredentials;
-                objWebClient.Encoding = System.Text.Encoding.UTF8;
+                using (WebClient objWebClient = new WebClient())
+                {
+                    objWebClient.Credentials = CredentialCache.DefaultCredentials;
+                    objWebClient.Encoding = System.Text.Encoding.UTF8;
 
-                // read the response in the form of byte array
-                return objWebClient.DownloadData(Url);
+                    // read the response in the form of byte array
+                    return objWebClient.DownloadData(Url);
+                }
             }
             catch (Exception)
             {

@@ -65,7 +65,15 @@ namespace BouncyCastle.PRINERA.Reader
             string tempDir = System.IO.Path.GetTempPath();
             WorkDir = Directory.CreateDirectory(System.IO.Path.Combine(tempDir, "ofd-csharp-tmp-" + Guid.NewGuid().ToString("N")));
 
-            UnZip(ofdFile);
+            try
+            {
+                UnZip(ofdFile);
+            }
+            catch
+            {
+                WorkDir.Delete(true);
+                throw;
+            }
             OfdDir = new OFDDir(WorkDir);
             RL = new ResourceLocation(OfdDir);
         }
