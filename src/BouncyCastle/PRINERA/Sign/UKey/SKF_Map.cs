@@ -207,11 +207,11 @@ namespace BouncyCastle.PRINERA.Sign.UKey
         public static extern int SKF_DisConnectDev(IntPtr hDev);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll")]
-        public static extern UInt32 SKF_WaitForDevEvent(ref String szDevName, ref UInt32 pulDevNameLen, ref UInt32 pulEvent);
+        public static extern UInt32 SKF_WaitForDevEvent(System.Text.StringBuilder szDevName, ref UInt32 pulDevNameLen, ref UInt32 pulEvent);
 
         /// <summary>
         /// Overloaded on the device-name argument: one form takes a byte[] the native side writes
-        /// into, the other a ref String.
+        /// into, the other a StringBuilder.
         /// </summary>
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll")]
         public static extern UInt32 SKF_WaitForDevEvent(byte[] szDevName, ref UInt32 pulDevNameLen, ref UInt32 pulEvent);
@@ -238,13 +238,13 @@ namespace BouncyCastle.PRINERA.Sign.UKey
         public static extern UInt32 SKF_EncryptInit(IntPtr hKey, ref BLOCKCIPHERPARAM EncryptParam);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll")]
-        public static extern UInt32 SKF_Encrypt(IntPtr hKey, byte[] pbData, UInt32 ulDataLen, ref Byte[] pbEncryptedData, ref UInt32 pulEncryptedLen);
+        public static extern UInt32 SKF_Encrypt(IntPtr hKey, byte[] pbData, UInt32 ulDataLen, Byte[] pbEncryptedData, ref UInt32 pulEncryptedLen);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll")]
-        public static extern UInt32 SKF_EncryptFinal(IntPtr hKey, ref Byte[] pbEncryptedData, UInt32 ulEncryptedDataLen);
+        public static extern UInt32 SKF_EncryptFinal(IntPtr hKey, Byte[] pbEncryptedData, ref UInt32 pulEncryptedDataLen);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll")]
-        public static extern UInt32 SKF_ECCExportSessionKey(IntPtr hContainer, UInt32 ulAlgId, ECCPUBLICKEYBLOB pPubKeya, PECCCIPHERBLOB pData, ref IntPtr phSessionKey);
+        public static extern UInt32 SKF_ECCExportSessionKey(IntPtr hContainer, UInt32 ulAlgId, ref ECCPUBLICKEYBLOB pPubKeya, ref PECCCIPHERBLOB pData, ref IntPtr phSessionKey);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll")]
         public static extern UInt32 SKF_ImportSessionKey(IntPtr hContainer, UInt32 ulAlgId, byte[] pbWrapedData, UInt32 ulWrapedLen, ref IntPtr phKey);
