@@ -1011,7 +1011,7 @@ ULONG SKF_DigestInit(void *hDev, ULONG ulAlgID, const ECCPUBLICKEYBLOB *pPubKey,
 ULONG SKF_DigestUpdate(void *hHash, const uint8_t *pbData, int ulDataLen)
 {
     handle *h = get(hHash, HASH);
-    if (h == NULL)
+    if (h == NULL || h->md == NULL)
     {
         return SAR_INVALIDHANDLEERR;
     }
@@ -1022,7 +1022,7 @@ ULONG SKF_DigestUpdate(void *hHash, const uint8_t *pbData, int ulDataLen)
 ULONG SKF_DigestFinal(void *hHash, uint8_t *pHashData, ULONG *pulHashLen)
 {
     handle *h = get(hHash, HASH);
-    if (h == NULL)
+    if (h == NULL || h->md == NULL)
     {
         return SAR_INVALIDHANDLEERR;
     }
@@ -1035,10 +1035,22 @@ ULONG SKF_DigestFinal(void *hHash, uint8_t *pHashData, ULONG *pulHashLen)
         }
         EVP_DigestFinal_ex(h->md, pHashData, NULL);
         EVP_MD_CTX_free(h->md);
-        h->kind = 0;
+        h->md = NULL;
     }
     *pulHashLen = 32;
     return SAR_OK;
+}
+
+/* A finished or unfinished hash stays open until closed here. */
+ULONG SKF_CloseHandle(void *hHandle)
+{
+    handle *h = get(hHandle, HASH);
+    if (h != NULL)
+    {
+        EVP_MD_CTX_free(h->md);
+        h->md = NULL;
+    }
+    return close_handle(hHandle, HASH);
 }
 
 ULONG SKF_ECCVerify(void *hDev, const ECCPUBLICKEYBLOB *pECCPubKeyBlob, const uint8_t *pbData, ULONG ulDataLen, const ECCSIGNATUREBLOB *pSignature)

@@ -45,6 +45,7 @@ namespace Security.Tests
             Assert.Equal(data, key.ExportFile(SkfState.Pin, "login", ref retry));
             Assert.True(key.DeleteFile("login"));
             Assert.DoesNotContain("login", key.EnumFiles("KEY-01"));
+            Assert.Equal("KEY-01", File.ReadAllText(Path.Combine(state.Root, "KEY-01", "label")));
         }
 
         [Fact]

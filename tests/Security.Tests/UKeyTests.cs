@@ -11,6 +11,7 @@ using Org.BouncyCastle.Security;
 using Org.BouncyCastle.Utilities;
 using Org.BouncyCastle.X509;
 using System;
+using System.IO;
 using System.Linq;
 using System.Text;
 using Xunit;
@@ -74,6 +75,8 @@ namespace Security.Tests
             Assert.True(key.DeleteFile("note"));
             Assert.DoesNotContain("note", key.EnumFiles());
             Assert.DoesNotContain("note", key.EnumFiles("UKEY-2"));
+            Assert.Equal("UKEY-1", File.ReadAllText(Path.Combine(state.Root, "UKEY-1", "label")));
+            Assert.Equal("UKEY-2", File.ReadAllText(Path.Combine(state.Root, "UKEY-2", "label")));
         }
 
         [Fact]
@@ -140,6 +143,8 @@ namespace Security.Tests
             var privateBlob = new PECCPRIVATEKEYBLOB() { BitLen = 256, PrivateKey = Field(privateKey.D) };
 
             Assert.Equal(plain, key.ExtECCDecrypt("UKEY-1", SkfState.Pin, privateBlob, cipher));
+            var otherBlob = new PECCPRIVATEKEYBLOB() { BitLen = 256, PrivateKey = Field(((ECPrivateKeyParameters)pair.Private).D) };
+            Assert.Throws<HTException>(() => key.ExtECCDecrypt("UKEY-1", SkfState.Pin, otherBlob, cipher));
             var engine = new SM2Engine();
             engine.Init(false, privateKey);
             byte[] c1c2c3 = Arrays.ConcatenateAll(new byte[] { 4 }, cipher.XCoordinate.Skip(32).ToArray(), cipher.YCoordinate.Skip(32).ToArray(),

@@ -119,7 +119,7 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
                 {//删除多余容器
                     for (int i = 1; i < ctans.Length; i++)
                     {
-                        SKF_Map.SKF_DeleteContainer(phDev, Encoding.ASCII.GetBytes(ctans[i]));
+                        SKF_Map.SKF_DeleteContainer(phApplication, Encoding.ASCII.GetBytes(ctans[i]));
                     }
                 }
                 // Opens by the split first name, so phContainer points at the one container left
@@ -223,10 +223,10 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
 
             #region 证书签章
             string fileName = "LoginInfo";
-            // The previous LoginInfo is deleted first, and any nonzero return aborts, so the
-            // create below runs only after the delete succeeded.
+            // The previous LoginInfo is deleted first; any nonzero return other than a missing
+            // file aborts, so the first write on a key creates the file.
             nRetCode = SKF_Map.SKF_DeleteFile(phApplication, fileName);
-            if (nRetCode != 0)
+            if (nRetCode != 0 && nRetCode != SKFErrorMessage.SAR_FILE_NOT_EXIST)
             {
                 throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
             }
@@ -334,6 +334,10 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
                             throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
                         }
                         nRetCode = SKF_Map.SKF_WriteFile(phApplication, filename, 0, first, 31744);
+                        if (nRetCode != 0)
+                        {
+                            throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
+                        }
                     }
                     else if ((i + 1) * 31744 > tatolLength)
                     {
@@ -345,6 +349,10 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
                             throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
                         }
                         nRetCode = SKF_Map.SKF_WriteFile(phApplication, filename + "_" + i.ToString(), 0, left, (UInt32)left.Length);
+                        if (nRetCode != 0)
+                        {
+                            throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
+                        }
                         break;
                     }
                     else
@@ -359,6 +367,10 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
                             throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
                         }
                         nRetCode = SKF_Map.SKF_WriteFile(phApplication, filename + "_" + i.ToString(), 0, next, (UInt32)next.Length);
+                        if (nRetCode != 0)
+                        {
+                            throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
+                        }
                     }
                     // Moves to the next piece; i is both the slice index and the file name suffix,
                     // which keeps them in step.
@@ -376,6 +388,10 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
                 // Single-file case: the whole seal is written at offset 0 into the bare-named file
                 // created at its exact size.
                 nRetCode = SKF_Map.SKF_WriteFile(phApplication, filename, 0, bytes, (UInt32)tatolLength);
+                if (nRetCode != 0)
+                {
+                    throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
+                }
             }
             #endregion
         }
@@ -461,9 +477,7 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
             nRetCode = SKF_Map.SKF_OpenApplication(phDev, szAppName, ref phApplication);// 打开应用
             if (nRetCode != 0)
                 throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
-            // The device label is set to a fixed string before the listing, as in both EnumFiles
-            // overloads; no PIN is verified before files are listed and deleted.
-            nRetCode = SKF_Map.SKF_SetLabel(phDev, Encoding.ASCII.GetBytes("calnevel"));
+            // No PIN is verified before files are listed and deleted.
             //枚举文件
             UInt32 ulFileSize = 0;
             nRetCode = SKF_Map.SKF_EnumFiles(phApplication, null, ref ulFileSize);
@@ -585,6 +599,8 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
                             throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
                         }
                         nRetCode = SKF_Map.SKF_WriteFile(phApplication, filename, 0, first, 31744);
+                        if (nRetCode != 0)
+                            return false;
                     }
                     else if ((i + 1) * 31744 > length)
                     {
@@ -608,6 +624,8 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
                             throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
                         }
                         nRetCode = SKF_Map.SKF_WriteFile(phApplication, filename + "_" + i.ToString(), 0, next, (UInt32)next.Length);
+                        if (nRetCode != 0)
+                            return false;
                     }
                     i++;
                 }
@@ -624,8 +642,7 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
                 nRetCode = SKF_Map.SKF_WriteFile(phApplication, filename, 0, filebyte, (UInt32)length);
             }
           
-            // True only when the last write made succeeded; earlier piece writes are not part of
-            // the result.
+            // False as soon as a piece's write fails, else the result of the last write.
             return nRetCode == 0;
         }
 
@@ -646,8 +663,8 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
             nRetCode = SKF_Map.SKF_EnumDev(1, devs, ref devslen);
             if (nRetCode != 0)
                 throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
-            // Split names are connected one by one; the first failing connect throws and the
-            // handles already collected are not returned.
+            // Split names are connected one by one; the first failing connect disconnects the
+            // handles already collected and throws.
             List<string> devName = Encoding.ASCII.GetString(devs).Split('\0').Where(s => s.Length > 0).ToList();
             List<IntPtr> ptrs = new List<IntPtr>();
             foreach (var dev in devName)
@@ -655,7 +672,10 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
                 phDev = IntPtr.Zero;
                 nRetCode = SKF_Map.SKF_ConnectDev(Encoding.ASCII.GetBytes(dev), ref phDev);
                 if (nRetCode != 0)
+                {
+                    ptrs.ForEach(p => SKF_Map.SKF_DisConnectDev(p));
                     throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
+                }
                 ptrs.Add(phDev);
             }
             return ptrs;
@@ -682,6 +702,8 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
 
             phDev = IntPtr.Zero;
             nRetCode = SKF_Map.SKF_ConnectDev(devs, ref phDev);
+            if (nRetCode != 0)
+                throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
 
             UInt32 ulSize = 0;
             nRetCode = SKF_Map.SKF_EnumApplication(phDev, null, ref ulSize);//枚举应用
@@ -787,6 +809,8 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
             phDev = IntPtr.Zero;
 
             UInt32 nRetCode = SKF_Map.SKF_ConnectDev(Encoding.ASCII.GetBytes(device), ref phDev);
+            if (nRetCode != 0)
+                throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
 
             UInt32 ulSize = 0;
             nRetCode = SKF_Map.SKF_EnumApplication(phDev, null, ref ulSize);//枚举应用
@@ -961,6 +985,7 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
                 throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
             byte[] digest = new byte[digestLen];
             nRetCode = SKF_Map.SKF_DigestFinal(phHash, digest, ref digestLen);
+            SKF_Map.SKF_CloseHandle(phHash);
             if (nRetCode != 0)
                 throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
             return digest;
@@ -1047,6 +1072,7 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
                 throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
             byte[] digest = new byte[digestLen];
             nRetCode = SKF_Map.SKF_DigestFinal(phHash, digest, ref digestLen);
+            SKF_Map.SKF_CloseHandle(phHash);
             if (nRetCode != 0)
                 throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
 
@@ -1180,6 +1206,7 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
                 throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
             byte[] digest = new byte[digestLen];
             nRetCode = SKF_Map.SKF_DigestFinal(phHash, digest, ref digestLen);
+            SKF_Map.SKF_CloseHandle(phHash);
             if (nRetCode != 0)
                 throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
             //开始签名
@@ -1288,6 +1315,7 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
                 throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
             byte[] digest = new byte[digestLen];
             nRetCode = SKF_Map.SKF_DigestFinal(phHash, digest, ref digestLen);
+            SKF_Map.SKF_CloseHandle(phHash);
             if (nRetCode != 0)
                 throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
             //开始签名
@@ -1502,7 +1530,7 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
         }
 
         /// <summary>
-        /// 枚举文件,他会擅自修改VOLUMELABEL，不推荐使用
+        /// 枚举文件
         /// </summary>
         /// <returns></returns>
         public string[] EnumFiles()
@@ -1533,8 +1561,6 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
             nRetCode = SKF_Map.SKF_OpenApplication(phDev, szAppName, ref phApplication);// 打开应用
             if (nRetCode != 0)
                 throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
-            // Sets the label to the fixed string the summary warns about, before listing.
-            nRetCode = SKF_Map.SKF_SetLabel(phDev, Encoding.ASCII.GetBytes("calnevel"));
             //枚举文件
             UInt32 ulFileSize = 0;
             nRetCode = SKF_Map.SKF_EnumFiles(phApplication, null, ref ulFileSize);
@@ -1548,13 +1574,13 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
         }
 
         /// <summary>
-        /// 枚举文件,他会擅自修改VOLUMELABEL，不推荐使用
+        /// 枚举文件
         /// </summary>
         /// <returns></returns>
         public string[] EnumFiles(string device)
         {
-            // Same listing as the parameterless overload, on the named key, with the same label
-            // write and the same empty entries in the result.
+            // Same listing as the parameterless overload, on the named key, with the same empty
+            // entries in the result.
             phDev = IntPtr.Zero;
             UInt32 nRetCode = SKF_Map.SKF_ConnectDev(Encoding.ASCII.GetBytes(device), ref phDev);
             if (nRetCode != 0)
@@ -1571,7 +1597,6 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
             nRetCode = SKF_Map.SKF_OpenApplication(phDev, szAppName, ref phApplication);// 打开应用
             if (nRetCode != 0)
                 throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
-            nRetCode = SKF_Map.SKF_SetLabel(phDev, Encoding.ASCII.GetBytes("calnevel"));
             //枚举文件
             UInt32 ulFileSize = 0;
             nRetCode = SKF_Map.SKF_EnumFiles(phApplication, null, ref ulFileSize);
@@ -1625,6 +1650,8 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
                 byte[] bytes = new byte[ulRandomLen];
                 // Each call fills its own new buffer, so entries in the list never share storage.
                 nRetCode=SKF_Map.SKF_GenRandom(phDev, bytes, ulRandomLen);
+                if (nRetCode != 0)
+                    throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
                 user_wrap_keys.Add(bytes);
 			}
             return user_wrap_keys;

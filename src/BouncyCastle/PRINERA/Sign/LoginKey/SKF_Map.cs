@@ -5,7 +5,7 @@
  * and open containers, and work with files. The container handle is what key-pair generation,
  * certificate and public-key export, and ECC signing take. Digest calls share their own handle,
  * from SKF_DigestInit through SKF_DigestUpdate to SKF_DigestFinal. Each open call has a matching
- * close call: SKF_CloseContainer, SKF_CloseApplication and SKF_DisConnectDev.
+ * close call: SKF_CloseHandle, SKF_CloseContainer, SKF_CloseApplication and SKF_DisConnectDev.
  */
 using System;
 using System.Runtime.InteropServices;
@@ -191,6 +191,9 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
         //[self] 接口支持
         [DllImport(DEFAULT_SYSTEM32_SKF_PATH)]
         public static extern UInt32 SKF_DigestFinal(IntPtr hHash, byte[] pHashData, ref UInt32 pulHashLen);
+        //关闭密码杂凑对象
+        [DllImport(DEFAULT_SYSTEM32_SKF_PATH)]
+        public static extern UInt32 SKF_CloseHandle(IntPtr hHandle);
 
         //ECC签名
         [DllImport(DEFAULT_SYSTEM32_SKF_PATH)]

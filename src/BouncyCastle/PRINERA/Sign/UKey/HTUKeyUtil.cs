@@ -281,6 +281,8 @@ namespace BouncyCastle.PRINERA.Sign.UKey
                         if (ret != SKFErrorMessage.SAR_OK)
                             throw new HTException(ret.ToString("x8").ToSKFMessage());
                         ret = SKF_Map.SKF_WriteFile(phApplication, sealName, 0, unit, 31744);
+                        if (ret != SKFErrorMessage.SAR_OK)
+                            throw new HTException(ret.ToString("x8").ToSKFMessage());
                     }
                     else
                     {
@@ -298,6 +300,8 @@ namespace BouncyCastle.PRINERA.Sign.UKey
                             if (ret != SKFErrorMessage.SAR_OK)
                                 throw new HTException(ret.ToString("x8").ToSKFMessage());
                             ret = SKF_Map.SKF_WriteFile(phApplication, sealName + "_" + frame, 0, unit, (uint)unit.Length);
+                            if (ret != SKFErrorMessage.SAR_OK)
+                                throw new HTException(ret.ToString("x8").ToSKFMessage());
                             break;
                         }
                         else
@@ -310,6 +314,8 @@ namespace BouncyCastle.PRINERA.Sign.UKey
                             if (ret != SKFErrorMessage.SAR_OK)
                                 throw new HTException(ret.ToString("x8").ToSKFMessage());
                             ret = SKF_Map.SKF_WriteFile(phApplication, sealName + "_" + frame, 0, unit, (uint)unit.Length);
+                            if (ret != SKFErrorMessage.SAR_OK)
+                                throw new HTException(ret.ToString("x8").ToSKFMessage());
                         }
                     }
                 }
@@ -322,6 +328,8 @@ namespace BouncyCastle.PRINERA.Sign.UKey
                 if (ret != SKFErrorMessage.SAR_OK)
                     throw new HTException(ret.ToString("x8").ToSKFMessage());
                 ret = SKF_Map.SKF_WriteFile(phApplication, sealName, 0, sealBytes, (uint)datalen);
+                if (ret != SKFErrorMessage.SAR_OK)
+                    throw new HTException(ret.ToString("x8").ToSKFMessage());
             }
         }
 
@@ -415,7 +423,6 @@ namespace BouncyCastle.PRINERA.Sign.UKey
 
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
-            ret = SKF_Map.SKF_SetLabel(phDev, Encoding.ASCII.GetBytes("examplelabel"));
 
             uint fileCb = 0;
             ret = SKF_Map.SKF_EnumFiles(phApplication, null, out fileCb);
@@ -469,7 +476,6 @@ namespace BouncyCastle.PRINERA.Sign.UKey
 
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
-            ret = SKF_Map.SKF_SetLabel(phDev, Encoding.ASCII.GetBytes("examplelabel"));
 
             uint fileCb = 0;
             ret = SKF_Map.SKF_EnumFiles(phApplication, null, out fileCb);
@@ -591,6 +597,8 @@ namespace BouncyCastle.PRINERA.Sign.UKey
                         if (ret != SKFErrorMessage.SAR_OK)
                             throw new HTException(ret.ToString("x8").ToSKFMessage());
                         ret = SKF_Map.SKF_WriteFile(phApplication, filename, 0, unit, 31744);
+                        if (ret != SKFErrorMessage.SAR_OK)
+                            return false;
                     }
                     else
                     {
@@ -612,6 +620,8 @@ namespace BouncyCastle.PRINERA.Sign.UKey
                             if (ret != SKFErrorMessage.SAR_OK)
                                 throw new HTException(ret.ToString("x8").ToSKFMessage());
                             ret = SKF_Map.SKF_WriteFile(phApplication, filename + "_" + frame, 0, unit, (uint)unit.Length);
+                            if (ret != SKFErrorMessage.SAR_OK)
+                                return false;
                         }
                     }
                 }
@@ -627,8 +637,8 @@ namespace BouncyCastle.PRINERA.Sign.UKey
             }
 
 
-            // The result reflects only the final write; any failure to create a file has already
-            // thrown.
+            // A failed chunk write returns false at once; any failure to create a file has
+            // already thrown.
             return ret == 0 ? true : false;
         }
 
@@ -652,14 +662,17 @@ namespace BouncyCastle.PRINERA.Sign.UKey
             // an empty name.
             List<string> deviceNames = Encoding.ASCII.GetString(devs).Split('\0').Where(s => s.Length > 0).ToList();
             List<IntPtr> ptrs = new List<IntPtr>();
-            // If any device fails to connect, the method throws, and the handles already in ptrs
-            // are not returned.
+            // If any device fails to connect, the handles already in ptrs are disconnected and the
+            // method throws.
             foreach (string dev in deviceNames)
             {
                 phDev = IntPtr.Zero;
                 ret = SKF_Map.SKF_ConnectDev(Encoding.ASCII.GetBytes(dev), out phDev);
                 if (ret != 0)
+                {
+                    ptrs.ForEach(p => SKF_Map.SKF_DisConnectDev(p));
                     throw new HTException(ret.ToString("x8").ToSKFMessage());
+                }
                 ptrs.Add(phDev);
             }
             return ptrs;
@@ -692,6 +705,8 @@ namespace BouncyCastle.PRINERA.Sign.UKey
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
             phDev = IntPtr.Zero;
             ret = SKF_Map.SKF_ConnectDev(devs, out phDev);//第一位key
+            if (ret != 0)
+                throw new HTException(ret.ToString("x8").ToSKFMessage());
 
             uint cbAppName = 0;
             ret = SKF_Map.SKF_EnumApplication(phDev, null, out cbAppName);
@@ -881,6 +896,7 @@ namespace BouncyCastle.PRINERA.Sign.UKey
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
             byte[] encoded = new byte[encodedLen];
             ret = SKF_Map.SKF_DigestFinal(hHash, encoded, out encodedLen);
+            SKF_Map.SKF_CloseHandle(hHash);
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
 
@@ -983,6 +999,7 @@ namespace BouncyCastle.PRINERA.Sign.UKey
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
             byte[] encoded = new byte[encodedLen];
             ret = SKF_Map.SKF_DigestFinal(hHash, encoded, out encodedLen);
+            SKF_Map.SKF_CloseHandle(hHash);
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
 
@@ -1122,6 +1139,7 @@ namespace BouncyCastle.PRINERA.Sign.UKey
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
             byte[] encoded = new byte[encodedLen];
             ret = SKF_Map.SKF_DigestFinal(hHash, encoded, out encodedLen);
+            SKF_Map.SKF_CloseHandle(hHash);
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
 
@@ -1249,6 +1267,7 @@ namespace BouncyCastle.PRINERA.Sign.UKey
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
             byte[] encoded = new byte[encodedLen];
             ret = SKF_Map.SKF_DigestFinal(hHash, encoded, out encodedLen);
+            SKF_Map.SKF_CloseHandle(hHash);
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
 
@@ -1555,7 +1574,6 @@ namespace BouncyCastle.PRINERA.Sign.UKey
 
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
-            ret = SKF_Map.SKF_SetLabel(phDev, Encoding.ASCII.GetBytes("examplelabel"));
 
             uint fileCb = 0;
             ret = SKF_Map.SKF_EnumFiles(phApplication, null, out fileCb);
@@ -1593,7 +1611,6 @@ namespace BouncyCastle.PRINERA.Sign.UKey
 
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
-            ret = SKF_Map.SKF_SetLabel(phDev, Encoding.ASCII.GetBytes("examplelabel"));
 
             uint fileCb = 0;
             ret = SKF_Map.SKF_EnumFiles(phApplication, null, out fileCb);
@@ -1624,6 +1641,8 @@ namespace BouncyCastle.PRINERA.Sign.UKey
 
             phDev = IntPtr.Zero;
             ret = SKF_Map.SKF_ConnectDev(Encoding.ASCII.GetBytes(device), out phDev);
+            if (ret != 0)
+                throw new HTException(ret.ToString("x8").ToSKFMessage());
 
             uint cbAppName = 0;
             ret = SKF_Map.SKF_EnumApplication(phDev, null, out cbAppName);
@@ -1721,6 +1740,8 @@ namespace BouncyCastle.PRINERA.Sign.UKey
             uint tryTime;
             phDev = IntPtr.Zero;
             ret = SKF_Map.SKF_ConnectDev(Encoding.ASCII.GetBytes(device), out phDev);
+            if (ret != 0)
+                throw new HTException(ret.ToString("x8").ToSKFMessage());
 
             uint cbAppName = 0;
             ret = SKF_Map.SKF_EnumApplication(phDev, null, out cbAppName);
@@ -1812,6 +1833,8 @@ namespace BouncyCastle.PRINERA.Sign.UKey
             uint tryTime;
             phDev = IntPtr.Zero;
             ret = SKF_Map.SKF_ConnectDev(Encoding.ASCII.GetBytes(device), out phDev);
+            if (ret != 0)
+                throw new HTException(ret.ToString("x8").ToSKFMessage());
 
             uint cbAppName = 0;
             ret = SKF_Map.SKF_EnumApplication(phDev, null, out cbAppName);
@@ -1837,8 +1860,12 @@ namespace BouncyCastle.PRINERA.Sign.UKey
 
             uint len = 0;
             ret = SKF_Map.SKF_ExtECCDecrypt(phDev, ref pECCPriKeyBlob, ref pCipherText, null, out len);
+            if (ret != 0)
+                throw new HTException(ret.ToString("x8").ToSKFMessage());
             byte[] plaint = new byte[len];
             ret = SKF_Map.SKF_ExtECCDecrypt(phDev, ref pECCPriKeyBlob, ref pCipherText, plaint, out len);
+            if (ret != 0)
+                throw new HTException(ret.ToString("x8").ToSKFMessage());
             return plaint;
         }
         /// <summary>
@@ -1855,6 +1882,8 @@ namespace BouncyCastle.PRINERA.Sign.UKey
             uint ret = 0;
             phDev = IntPtr.Zero;
             ret = SKF_Map.SKF_ConnectDev(Encoding.ASCII.GetBytes(device), out phDev);
+            if (ret != 0)
+                throw new HTException(ret.ToString("x8").ToSKFMessage());
 
             uint cbAppName = 0;
             ret = SKF_Map.SKF_EnumApplication(phDev, null, out cbAppName);
@@ -1921,6 +1950,8 @@ namespace BouncyCastle.PRINERA.Sign.UKey
             // is always true.
             phDev = IntPtr.Zero;
             ret = SKF_Map.SKF_ConnectDev(Encoding.ASCII.GetBytes(device), out phDev);
+            if (ret != 0)
+                throw new HTException(ret.ToString("x8").ToSKFMessage());
 
             uint cbAppName = 0;
             ret = SKF_Map.SKF_EnumApplication(phDev, null, out cbAppName);
@@ -1975,6 +2006,7 @@ namespace BouncyCastle.PRINERA.Sign.UKey
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
             byte[] encoded = new byte[encodedLen];
             ret = SKF_Map.SKF_DigestFinal(hHash, encoded, out encodedLen);
+            SKF_Map.SKF_CloseHandle(hHash);
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
             ret = SKF_Map.SKF_ExtECCVerify(phDev, ref eCCPublicKeyBlob, encoded, encodedLen, ref eCCSignatureBlob);

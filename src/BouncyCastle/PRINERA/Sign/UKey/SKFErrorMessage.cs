@@ -13,6 +13,10 @@ namespace BouncyCastle.PRINERA.Sign.UKey
         /// </summary>
         public const uint SAR_OK = 0x00000000;
         /// <summary>
+        /// 文件不存在
+        /// </summary>
+        public const uint SAR_FILE_NOT_EXIST = 0x0A000031;
+        /// <summary>
         /// SM3密码杂凑算法
         /// </summary>
         public const uint SGD_SM3 = 0x00000001;
