@@ -761,7 +761,8 @@ ULONG SKF_UnblockPIN(void *hApplication, const char *szAdminPIN, const char *szN
 
 /* ---- containers ---- */
 
-ULONG SKF_EnumContainer(void *hApplication, uint8_t *szContainerName, ULONG *pulSize)
+/* Lists one folder of an application, as list_names does. */
+static ULONG list_in_app(void *hApplication, const char *folder, int dirs, uint8_t *buf, ULONG *len)
 {
     handle *app = get(hApplication, APP);
     char path[PATH_MAX];
@@ -769,8 +770,13 @@ ULONG SKF_EnumContainer(void *hApplication, uint8_t *szContainerName, ULONG *pul
     {
         return SAR_INVALIDHANDLEERR;
     }
-    join(path, app->path, "", "containers");
-    return list_names(path, 1, szContainerName, pulSize);
+    join(path, app->path, "", folder);
+    return list_names(path, dirs, buf, len);
+}
+
+ULONG SKF_EnumContainer(void *hApplication, uint8_t *szContainerName, ULONG *pulSize)
+{
+    return list_in_app(hApplication, "containers", 1, szContainerName, pulSize);
 }
 
 static ULONG container(void *hApplication, const char *name, int create, void **phContainer)
@@ -1103,14 +1109,7 @@ ULONG SKF_ExtECCDecrypt(void *hDev, const ECCPRIVATEKEYBLOB *pECCPriKeyBlob, con
 
 ULONG SKF_EnumFiles(void *hApplication, uint8_t *szFileList, ULONG *pulSize)
 {
-    handle *app = get(hApplication, APP);
-    char path[PATH_MAX];
-    if (app == NULL)
-    {
-        return SAR_INVALIDHANDLEERR;
-    }
-    join(path, app->path, "", "files");
-    return list_names(path, 0, szFileList, pulSize);
+    return list_in_app(hApplication, "files", 0, szFileList, pulSize);
 }
 
 /* The data and rights paths of a file, or an error for a bad handle or name. */
