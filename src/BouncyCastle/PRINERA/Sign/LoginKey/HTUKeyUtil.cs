@@ -133,7 +133,7 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
             ECCPUBLICKEYBLOB ukeyPublicKey = new ECCPUBLICKEYBLOB();
             // Generates the pair inside the container; the only output is the public half in
             // ukeyPublicKey, and the method returns that, never a private key.
-            nRetCode = SKF_Map.SKF_GenECCKeyPair(phContainer, 0x00020100, ref ukeyPublicKey);//生成密钥对
+            nRetCode = SKF_Map.SKF_GenECCKeyPair(phContainer, (UInt32)ECCEnum.SGD_SM2_1, ref ukeyPublicKey);//生成密钥对
             if (nRetCode != 0)
                 throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
 
@@ -958,7 +958,7 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
             if (nRetCode != 0)
                 throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
             //初始化哈希函数
-            var ulAlgID = (UInt32)0x00000001; // 国密sm3杂凑算法
+            var ulAlgID = SKFErrorMessage.SGD_SM3; // 国密sm3杂凑算法
             IntPtr phHash = IntPtr.Zero;
             // The same fixed 16-byte ASCII ID is used in SM3Hash, ECCSignatureVerify and both
             // ECCSignature overloads, so all of them compute the same digest for the same data and
@@ -1051,7 +1051,7 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
             if (nRetCode != 0)
                 throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
             //初始化哈希函数
-            var ulAlgID = (UInt32)0x00000001; // 国密sm3杂凑算法
+            var ulAlgID = SKFErrorMessage.SGD_SM3; // 国密sm3杂凑算法
             IntPtr phHash = IntPtr.Zero;
             byte[] szUserId = Encoding.ASCII.GetBytes("1234567812345678");//用户的标识16字节
             // Same ID and public key binding as in ECCSignature, so a signature that ECCSignature
@@ -1186,7 +1186,7 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
             if (nRetCode != 0)
                 throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
             //初始化哈希函数
-            var ulAlgID = (UInt32)0x00000001; // 国密sm3杂凑算法
+            var ulAlgID = SKFErrorMessage.SGD_SM3; // 国密sm3杂凑算法
             IntPtr phHash = IntPtr.Zero;
             byte[] szUserId = Encoding.ASCII.GetBytes("1234567812345678");//用户的标识16字节
             nRetCode = SKF_Map.SKF_DigestInit(phDev, ulAlgID, ref ukeyPublicKey, szUserId, szUserId.Length, ref phHash);
@@ -1295,7 +1295,7 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
             if (nRetCode != 0)
                 throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
             //初始化哈希函数
-            var ulAlgID = (UInt32)0x00000001; // 国密sm3杂凑算法
+            var ulAlgID = SKFErrorMessage.SGD_SM3; // 国密sm3杂凑算法
             IntPtr phHash = IntPtr.Zero;
             byte[] szUserId = Encoding.ASCII.GetBytes("1234567812345678");//用户的标识16字节
             nRetCode = SKF_Map.SKF_DigestInit(phDev, ulAlgID, ref ukeyPublicKey, szUserId, szUserId.Length, ref phHash);
