@@ -118,14 +118,14 @@ namespace BouncyCastle.PRINERA.Reader
                 RL.CD("\\");
                 Core.BasicStructure.OFDObj.DocBody body = OfdDir.Ofd.DocBody;
                 //获取文档对应的签名
-                Core.BasicType.ST_Loc rellocsignas = body.GetSignatures();
+                Core.BasicType.ST_Loc relSignaturesLoc = body.GetSignatures();
                 // Returns null rather than throwing when the document has no signatures entry; the
                 // finally block still restores RL.
-                if (rellocsignas == null)
+                if (relSignaturesLoc == null)
                     return null;
                 //文档对应的所有可签名列表路径
-                string s_signaspath = RL.ToAbsolutePath(rellocsignas);
-                return Core.BasicType.ST_Loc.GetInstance(s_signaspath);
+                string signaturesPath = RL.ToAbsolutePath(relSignaturesLoc);
+                return Core.BasicType.ST_Loc.GetInstance(signaturesPath);
                 
             }
             catch (System.Exception e)

@@ -112,19 +112,19 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
 
                 nRetCode = SKF_Map.SKF_EnumContainer(phApplication, szContainerName, ref ulContainerNameLen);
 
-                string[] ctans = Encoding.ASCII.GetString(szContainerName).Split('\0').Where(s => s.Length > 0).ToArray();
+                string[] containers = Encoding.ASCII.GetString(szContainerName).Split('\0').Where(s => s.Length > 0).ToArray();
                 // Only the first container is kept: every other listed name is deleted with its
-                // return code ignored, and the key pair below is generated in ctans[0].
-                if (ctans.Length > 1)
+                // return code ignored, and the key pair below is generated in containers[0].
+                if (containers.Length > 1)
                 {//删除多余容器
-                    for (int i = 1; i < ctans.Length; i++)
+                    for (int i = 1; i < containers.Length; i++)
                     {
-                        SKF_Map.SKF_DeleteContainer(phApplication, Encoding.ASCII.GetBytes(ctans[i]));
+                        SKF_Map.SKF_DeleteContainer(phApplication, Encoding.ASCII.GetBytes(containers[i]));
                     }
                 }
                 // Opens by the split first name, so phContainer points at the one container left
                 // after the deletions.
-                nRetCode = SKF_Map.SKF_OpenContainer(phApplication, Encoding.ASCII.GetBytes(ctans[0]), ref phContainer);
+                nRetCode = SKF_Map.SKF_OpenContainer(phApplication, Encoding.ASCII.GetBytes(containers[0]), ref phContainer);
                 if (nRetCode != 0)
                     throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
             }
@@ -312,13 +312,13 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
             // writes 31744; i=1 checks 2*31744=63488 ≤ 70000 and writes a full piece; i=2 checks
             // 95232 > 70000 and writes 70000-63488=6512 bytes to SignetInfo_2.
             int i = 0;
-            int tatolLength = seal.Length;
+            int totalLength = seal.Length;
             byte[] bytes = seal;
             string filename = "SignetInfo";
             // Exactly 31744 bytes takes the single-file branch. Above it, a length that is an
             // exact multiple, e.g. 63488, still reaches the last branch at i=2 with 63488-2*31744
             // = 0 bytes, which creates a zero-length SignetInfo_2.
-            if (tatolLength > 31744)
+            if (totalLength > 31744)
             {
                 while (true)
                 {
@@ -339,9 +339,9 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
                             throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
                         }
                     }
-                    else if ((i + 1) * 31744 > tatolLength)
+                    else if ((i + 1) * 31744 > totalLength)
                     {
-                        byte[] left = new byte[tatolLength - i * 31744];
+                        byte[] left = new byte[totalLength - i * 31744];
                         Array.Copy(bytes, i * 31744, left, 0, left.Length);
                         nRetCode = SKF_Map.SKF_CreateFile(phApplication, filename + "_" + i.ToString(), (uint)left.Length, 0x000000FF, 0x000000FF);
                         if (nRetCode != 0)
@@ -380,14 +380,14 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
             else
             {
                 //写印章图片
-                nRetCode = SKF_Map.SKF_CreateFile(phApplication, filename, (UInt32)tatolLength, 0x000000FF, 0x000000FF);
+                nRetCode = SKF_Map.SKF_CreateFile(phApplication, filename, (UInt32)totalLength, 0x000000FF, 0x000000FF);
                 if (nRetCode != 0)
                 {
                     throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
                 }
                 // Single-file case: the whole seal is written at offset 0 into the bare-named file
                 // created at its exact size.
-                nRetCode = SKF_Map.SKF_WriteFile(phApplication, filename, 0, bytes, (UInt32)tatolLength);
+                nRetCode = SKF_Map.SKF_WriteFile(phApplication, filename, 0, bytes, (UInt32)totalLength);
                 if (nRetCode != 0)
                 {
                     throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
@@ -1641,7 +1641,7 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
             // Makes Count separate device calls, each into a fresh array, so the list holds Count
             // independent values; a Count of 0 or less returns an empty list after connecting.
             phDev = IntPtr.Zero;
-            List<byte[]> user_wrap_keys = new List<byte[]>();
+            List<byte[]> randoms = new List<byte[]>();
             var nRetCode = SKF_Map.SKF_ConnectDev(Encoding.ASCII.GetBytes(device), ref phDev);
             if (nRetCode != 0)
                 throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
@@ -1652,9 +1652,9 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
                 nRetCode=SKF_Map.SKF_GenRandom(phDev, bytes, ulRandomLen);
                 if (nRetCode != 0)
                     throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
-                user_wrap_keys.Add(bytes);
+                randoms.Add(bytes);
 			}
-            return user_wrap_keys;
+            return randoms;
         }
     }
 }

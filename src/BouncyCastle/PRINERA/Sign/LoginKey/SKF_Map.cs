@@ -75,7 +75,7 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
 
         //验证PIN
         [DllImport(DEFAULT_SYSTEM32_SKF_PATH, CallingConvention = CallingConvention.StdCall)]
-        public static extern UInt32 SKF_VerifyPIN(IntPtr hApplicaion, UInt32 ulPINType, byte[] szPIN, ref UInt32 pulRetryCount);
+        public static extern UInt32 SKF_VerifyPIN(IntPtr hApplication, UInt32 ulPINType, byte[] szPIN, ref UInt32 pulRetryCount);
 
         //设置设备标签
         [DllImport(DEFAULT_SYSTEM32_SKF_PATH, CallingConvention = CallingConvention.StdCall)]
@@ -156,7 +156,7 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
         public static extern UInt32 SKF_CreateContainer(IntPtr hApplication, String szContainerName, ref IntPtr phContainer);
         //导入RSA密钥对
         [DllImport(DEFAULT_SYSTEM32_SKF_PATH)]
-        public static extern UInt32 SKF_ImportRSAKeyPair(IntPtr hContainer, UInt32 ulSymAlgId, byte[] pbWrappedKey, UInt32 ulWrappedKeyLen, byte[] pbEncryptedData, UInt32 ulEncryptedDateLen);
+        public static extern UInt32 SKF_ImportRSAKeyPair(IntPtr hContainer, UInt32 ulSymAlgId, byte[] pbWrappedKey, UInt32 ulWrappedKeyLen, byte[] pbEncryptedData, UInt32 ulEncryptedDataLen);
         //导入证书
         [DllImport(DEFAULT_SYSTEM32_SKF_PATH)]
         public static extern UInt32 SKF_ImportCertificate(IntPtr hContainer, bool bSignFlag, byte[] pbCert, UInt32 ulCertLen);

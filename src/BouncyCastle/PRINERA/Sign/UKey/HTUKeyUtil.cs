@@ -130,9 +130,9 @@ namespace BouncyCastle.PRINERA.Sign.UKey
             else
             {//不为空则打开第一个
 
-                byte[] contneinerList = new byte[tempLen];
-                ret = SKF_Map.SKF_EnumContainer(phApplication, contneinerList, out tempLen);
-                string[] contList = Encoding.ASCII.GetString(contneinerList).Split('\0').Where(s => s.Length > 0).ToArray();
+                byte[] containerList = new byte[tempLen];
+                ret = SKF_Map.SKF_EnumContainer(phApplication, containerList, out tempLen);
+                string[] contList = Encoding.ASCII.GetString(containerList).Split('\0').Where(s => s.Length > 0).ToArray();
                 // Every container name after the first is passed to SKF_DeleteContainer, so only
                 // the first one is kept to receive the new key pair.
                 if (contList.Length > 1)
@@ -238,14 +238,14 @@ namespace BouncyCastle.PRINERA.Sign.UKey
             }
 
             //不为空则打开第一个
-            byte[] contneinerList = new byte[tempLen];
-            ret = SKF_Map.SKF_EnumContainer(phApplication, contneinerList, out tempLen);
+            byte[] containerList = new byte[tempLen];
+            ret = SKF_Map.SKF_EnumContainer(phApplication, containerList, out tempLen);
             if (ret != SKFErrorMessage.SAR_OK)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
             phContainer = IntPtr.Zero;
             // As with the application, passing the full container list opens the first container
             // named in it.
-            ret = SKF_Map.SKF_OpenContainer(phApplication, contneinerList, out phContainer);
+            ret = SKF_Map.SKF_OpenContainer(phApplication, containerList, out phContainer);
             if (ret != SKFErrorMessage.SAR_OK)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
 
@@ -852,12 +852,12 @@ namespace BouncyCastle.PRINERA.Sign.UKey
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
             //打开第一个
-            byte[] contneinerList = new byte[tempLen];
-            ret = SKF_Map.SKF_EnumContainer(phApplication, contneinerList, out tempLen);
+            byte[] containerList = new byte[tempLen];
+            ret = SKF_Map.SKF_EnumContainer(phApplication, containerList, out tempLen);
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
             phContainer = IntPtr.Zero;
-            ret = SKF_Map.SKF_OpenContainer(phApplication, contneinerList, out phContainer);
+            ret = SKF_Map.SKF_OpenContainer(phApplication, containerList, out phContainer);
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
 
@@ -964,13 +964,13 @@ namespace BouncyCastle.PRINERA.Sign.UKey
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
 
             //打开第一个
-            byte[] contneinerList = new byte[tempLen];
-            ret = SKF_Map.SKF_EnumContainer(phApplication, contneinerList, out tempLen);
+            byte[] containerList = new byte[tempLen];
+            ret = SKF_Map.SKF_EnumContainer(phApplication, containerList, out tempLen);
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
 
             phContainer = IntPtr.Zero;
-            ret = SKF_Map.SKF_OpenContainer(phApplication, contneinerList, out phContainer);
+            ret = SKF_Map.SKF_OpenContainer(phApplication, containerList, out phContainer);
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
 
@@ -1102,14 +1102,14 @@ namespace BouncyCastle.PRINERA.Sign.UKey
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
 
             //打开第一个
-            byte[] contneinerList = new byte[tempLen];
-            ret = SKF_Map.SKF_EnumContainer(phApplication, contneinerList
+            byte[] containerList = new byte[tempLen];
+            ret = SKF_Map.SKF_EnumContainer(phApplication, containerList
                 , out tempLen);
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
             phContainer = IntPtr.Zero;
             ret = SKF_Map.SKF_OpenContainer(phApplication,
-                contneinerList, out phContainer);
+                containerList, out phContainer);
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
 
@@ -1230,14 +1230,14 @@ namespace BouncyCastle.PRINERA.Sign.UKey
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
 
             //打开第一个
-            byte[] contneinerList = new byte[tempLen];
-            ret = SKF_Map.SKF_EnumContainer(phApplication, contneinerList
+            byte[] containerList = new byte[tempLen];
+            ret = SKF_Map.SKF_EnumContainer(phApplication, containerList
                 , out tempLen);
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
             phContainer = IntPtr.Zero;
             ret = SKF_Map.SKF_OpenContainer(phApplication,
-                contneinerList, out phContainer);
+                containerList, out phContainer);
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
 
@@ -1339,14 +1339,14 @@ namespace BouncyCastle.PRINERA.Sign.UKey
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
             //打开第一个
-            byte[] contneinerList = new byte[tempLen];
-            ret = SKF_Map.SKF_EnumContainer(phApplication, contneinerList
+            byte[] containerList = new byte[tempLen];
+            ret = SKF_Map.SKF_EnumContainer(phApplication, containerList
                 , out tempLen);
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
             phContainer = IntPtr.Zero;
             ret = SKF_Map.SKF_OpenContainer(phApplication,
-                contneinerList, out phContainer);
+                containerList, out phContainer);
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
 
@@ -1412,12 +1412,12 @@ namespace BouncyCastle.PRINERA.Sign.UKey
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
 
             //打开第一个
-            byte[] contneinerList = new byte[tempLen];
-            ret = SKF_Map.SKF_EnumContainer(phApplication, contneinerList, out tempLen);
+            byte[] containerList = new byte[tempLen];
+            ret = SKF_Map.SKF_EnumContainer(phApplication, containerList, out tempLen);
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
             phContainer = IntPtr.Zero;
-            ret = SKF_Map.SKF_OpenContainer(phApplication, contneinerList, out phContainer);
+            ret = SKF_Map.SKF_OpenContainer(phApplication, containerList, out phContainer);
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
 

@@ -76,7 +76,7 @@ namespace BouncyCastle.PRINERA.Sign.UKey
         /// caller put in the array.
         /// </summary>
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern UInt32 SKF_VerifyPIN(System.IntPtr hApplicaion, UInt32 ulPINType, byte[] szPIN, out UInt32 pulRetryCount);
+        public static extern UInt32 SKF_VerifyPIN(System.IntPtr hApplication, UInt32 ulPINType, byte[] szPIN, out UInt32 pulRetryCount);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll", CallingConvention = CallingConvention.StdCall)]
         public static extern UInt32 SKF_SetLabel(System.IntPtr hDev, byte[] szLabel);
@@ -136,7 +136,7 @@ namespace BouncyCastle.PRINERA.Sign.UKey
         public static extern UInt32 SKF_CreateContainer(System.IntPtr hApplication, string szContainerName, out System.IntPtr phContainer);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll")]
-        public static extern UInt32 SKF_ImportRSAKeyPair(System.IntPtr hContainer, UInt32 ulSymAlgId, byte[] pbWrappedKey, UInt32 ulWrappedKeyLen, byte[] pbEncryptedData, UInt32 ulEncryptedDateLen);
+        public static extern UInt32 SKF_ImportRSAKeyPair(System.IntPtr hContainer, UInt32 ulSymAlgId, byte[] pbWrappedKey, UInt32 ulWrappedKeyLen, byte[] pbEncryptedData, UInt32 ulEncryptedDataLen);
 
         [DllImport("C:\\Windows\\System32\\SKFAPI20044.dll")]
         public static extern UInt32 SKF_ImportCertificate(System.IntPtr hContainer, bool bSignFlag, byte[] pbCert, UInt32 ulCertLen);

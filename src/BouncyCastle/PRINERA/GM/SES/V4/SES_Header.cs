@@ -56,11 +56,11 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
 
         public override Asn1Object ToAsn1Object()
         {
-            Asn1EncodableVector avtor = new Asn1EncodableVector(3);
-            avtor.Add(ESID);
-            avtor.Add(Version);
-            avtor.Add(Vid);
-            DerSequence ses = new DerSequence(avtor);
+            Asn1EncodableVector vector = new Asn1EncodableVector(3);
+            vector.Add(ESID);
+            vector.Add(Version);
+            vector.Add(Vid);
+            DerSequence ses = new DerSequence(vector);
             return ses;
         }
     }

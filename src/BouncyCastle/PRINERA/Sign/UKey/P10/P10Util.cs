@@ -23,8 +23,8 @@ namespace BouncyCastle.PRINERA.Sign.UKey.P10
             // RDN order follows the Hashtable's key enumeration, not the initializer order.
             IList ordering = new ArrayList(pairs.Keys);
             X509Name subject = new X509Name(ordering, pairs);
-            Pkcs10CertificationRequest p10Requst = new Pkcs10CertificationRequest(new SKFSignature(device, pin), subject, HTUKeyBuisiness.GenECCKeyPair(device, pin), null);
-            return Convert.ToBase64String(p10Requst.GetEncoded());
+            Pkcs10CertificationRequest p10Request = new Pkcs10CertificationRequest(new SKFSignature(device, pin), subject, HTUKeyBuisiness.GenECCKeyPair(device, pin), null);
+            return Convert.ToBase64String(p10Request.GetEncoded());
         }
     }
 }
