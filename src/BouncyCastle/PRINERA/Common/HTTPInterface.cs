@@ -15,7 +15,6 @@ namespace BouncyCastle.PRINERA.Common
         {
             try
             {
-                String strURL = Url;
                 using (WebClient objWebClient = new WebClient())
                 {
                     objWebClient.Credentials = CredentialCache.DefaultCredentials;

@@ -282,7 +282,7 @@ namespace BouncyCastle.PRINERA.Reader
                     // 创建目录
                     if (!String.IsNullOrEmpty(directory_name))
                     {
-                        DirectoryInfo tmpdi = Directory.CreateDirectory(Path.Combine(WorkDir.FullName, directory_name));
+                        Directory.CreateDirectory(Path.Combine(WorkDir.FullName, directory_name));
                     }
 
                     // Directory entries have an empty file name and only create their directory

@@ -769,10 +769,10 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
             List<byte> firstbyte = new List<byte>();
             byte[] bytess = new byte[fa.FileSize];
             UInt32 pulOffset1 = fa.FileSize;
-            nRetCode = SKF_Map.SKF_ReadFile(phApplication, filename, 0, (UInt32)pulOffset1, bytess, ref pulOffset1);
+            nRetCode = SKF_Map.SKF_ReadFile(phApplication, filename, 0, pulOffset1, bytess, ref pulOffset1);
             if (nRetCode != 0)
                 throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
-            firstbyte.AddRange(bytess.ToList());
+            firstbyte.AddRange(bytess);
             // Pieces are read in numeric order 1..maxcount whatever their order in the listing.
             // For SignetInfo, SignetInfo_1 and SignetInfo_2 this gives maxcount 2 and
             // 31744+31744+6512 = 70000 bytes, matching the GenSeal example.
@@ -784,10 +784,10 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
                 nRetCode = SKF_Map.SKF_GetFileInfo(phApplication, filename + "_" + j.ToString(), ref fa);
                 bytess = new byte[fa.FileSize];
                 UInt32 pulOffset = fa.FileSize;
-                nRetCode = SKF_Map.SKF_ReadFile(phApplication, filename + "_" + j.ToString(), 0, (UInt32)pulOffset, bytess, ref pulOffset);
+                nRetCode = SKF_Map.SKF_ReadFile(phApplication, filename + "_" + j.ToString(), 0, pulOffset, bytess, ref pulOffset);
                 if (nRetCode != 0)
                     throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
-                firstbyte.AddRange(bytess.ToList());
+                firstbyte.AddRange(bytess);
             }
             
             // Bytes are collected in a List and copied out once, so the result is one contiguous
@@ -805,7 +805,6 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
         {
             // Same reassembly as the other overload, but it connects by the given device name
             // instead of by enumeration.
-            UInt32 devslen = 0;
             phDev = IntPtr.Zero;
 
             UInt32 nRetCode = SKF_Map.SKF_ConnectDev(Encoding.ASCII.GetBytes(device), ref phDev);
@@ -869,10 +868,10 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
             UInt32 pulOffset1 = fa.FileSize;
             // The first piece under the bare name must exist; a failed GetFileInfo on it throws
             // before anything is read.
-            nRetCode = SKF_Map.SKF_ReadFile(phApplication, filename, 0, (UInt32)pulOffset1, bytess, ref pulOffset1);
+            nRetCode = SKF_Map.SKF_ReadFile(phApplication, filename, 0, pulOffset1, bytess, ref pulOffset1);
             if (nRetCode != 0)
                 throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
-            firstbyte.AddRange(bytess.ToList());
+            firstbyte.AddRange(bytess);
             // Pieces 1..maxcount are appended after the first, rebuilding the bytes in the order
             // WriteFile2 split them.
             for (int j = 1; j <= maxcount; j++)
@@ -881,10 +880,10 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
                 nRetCode = SKF_Map.SKF_GetFileInfo(phApplication, filename + "_" + j.ToString(), ref fa);
                 bytess = new byte[fa.FileSize];
                 UInt32 pulOffset = fa.FileSize;
-                nRetCode = SKF_Map.SKF_ReadFile(phApplication, filename + "_" + j.ToString(), 0, (UInt32)pulOffset, bytess, ref pulOffset);
+                nRetCode = SKF_Map.SKF_ReadFile(phApplication, filename + "_" + j.ToString(), 0, pulOffset, bytess, ref pulOffset);
                 if (nRetCode != 0)
                     throw new HTException(nRetCode.ToString("x8").ToSKFMessage());
-                firstbyte.AddRange(bytess.ToList());
+                firstbyte.AddRange(bytess);
             }
 
             return firstbyte.ToArray();
@@ -1569,7 +1568,7 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
             byte[] szFileName = new byte[ulFileSize];
             nRetCode = SKF_Map.SKF_EnumFiles(phApplication, szFileName, ref ulFileSize);
             string str = Encoding.ASCII.GetString(szFileName);
-            string[] strs = str.Split('\0').ToArray();
+            string[] strs = str.Split('\0');
             return strs;
         }
 
@@ -1603,7 +1602,7 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey
             byte[] szFileName = new byte[ulFileSize];
             nRetCode = SKF_Map.SKF_EnumFiles(phApplication, szFileName, ref ulFileSize);
             string str = Encoding.ASCII.GetString(szFileName);
-            string[] strs = str.Split('\0').ToArray();
+            string[] strs = str.Split('\0');
             return strs;
         }
 

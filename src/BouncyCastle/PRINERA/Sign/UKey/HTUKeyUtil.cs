@@ -780,7 +780,7 @@ namespace BouncyCastle.PRINERA.Sign.UKey
             ret = SKF_Map.SKF_ReadFile(phApplication, filename, 0, len, cache, out len);
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
-            readBts.AddRange(cache.ToList());
+            readBts.AddRange(cache);
             // Chunks are read in suffix order 1..frames. This rebuilds the original byte order
             // because the writer cut chunk i from offset i*31744.
             for (int i = 1; i <= frames; i++)
@@ -792,7 +792,7 @@ namespace BouncyCastle.PRINERA.Sign.UKey
                 ret = SKF_Map.SKF_ReadFile(phApplication, filename + "_" + i, 0, len, cache, out len);
                 if (ret != 0)
                     throw new HTException(ret.ToString("x8").ToSKFMessage());
-                readBts.AddRange(cache.ToList());
+                readBts.AddRange(cache);
             }
             return readBts.ToArray();
         }
@@ -866,7 +866,7 @@ namespace BouncyCastle.PRINERA.Sign.UKey
             uint outlen = 0;
             // The first export, with a null buffer, learns the blob length; the second call fills
             // a structured ECCPUBLICKEYBLOB.
-            ret = SKF_Map.SKF_ExportPublicKey(phContainer, true, (byte[])null, out outlen);
+            ret = SKF_Map.SKF_ExportPublicKey(phContainer, true, null, out outlen);
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
             ret = SKF_Map.SKF_ExportPublicKey(phContainer, true, out eccpublickeyblob, out outlen);
@@ -1116,7 +1116,7 @@ namespace BouncyCastle.PRINERA.Sign.UKey
             //导出公钥
             ECCPUBLICKEYBLOB eccpublickeyblob = new ECCPUBLICKEYBLOB();
             uint outlen = 0;
-            ret = SKF_Map.SKF_ExportPublicKey(phContainer, true, (byte[])null, out outlen);
+            ret = SKF_Map.SKF_ExportPublicKey(phContainer, true, null, out outlen);
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
             ret = SKF_Map.SKF_ExportPublicKey(phContainer, true, out eccpublickeyblob, out outlen);
@@ -1244,7 +1244,7 @@ namespace BouncyCastle.PRINERA.Sign.UKey
             //导出公钥
             ECCPUBLICKEYBLOB eccpublickeyblob = new ECCPUBLICKEYBLOB();
             uint outlen = 0;
-            ret = SKF_Map.SKF_ExportPublicKey(phContainer, true, (byte[])null, out outlen);
+            ret = SKF_Map.SKF_ExportPublicKey(phContainer, true, null, out outlen);
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
             ret = SKF_Map.SKF_ExportPublicKey(phContainer, true, out eccpublickeyblob, out outlen);
@@ -1582,7 +1582,7 @@ namespace BouncyCastle.PRINERA.Sign.UKey
             String filenames = Encoding.ASCII.GetString(fileList);
             // The split keeps empty entries: "A\0B\0\0" yields "A", "B", "", "", so callers
             // receive trailing empty strings.
-            string[] temp = filenames.Split('\0').ToArray();
+            string[] temp = filenames.Split('\0');
             return temp;
         }
 
@@ -1617,7 +1617,7 @@ namespace BouncyCastle.PRINERA.Sign.UKey
             byte[] fileList = new byte[fileCb];
             ret = SKF_Map.SKF_EnumFiles(phApplication, fileList, out fileCb);
             String filenames = Encoding.ASCII.GetString(fileList);
-            string[] temp = filenames.Split('\0').ToArray();
+            string[] temp = filenames.Split('\0');
 
             return temp;
         }
@@ -1707,7 +1707,7 @@ namespace BouncyCastle.PRINERA.Sign.UKey
             ret = SKF_Map.SKF_ReadFile(phApplication, filename, 0, len, cache, out len);
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
-            readBts.AddRange(cache.ToList());
+            readBts.AddRange(cache);
             for (int i = 1; i <= frames; i++)
             {
                 fileAttr = new FILEATTRIBUTE();
@@ -1717,7 +1717,7 @@ namespace BouncyCastle.PRINERA.Sign.UKey
                 ret = SKF_Map.SKF_ReadFile(phApplication, filename + "_" + i, 0, len, cache, out len);
                 if (ret != 0)
                     throw new HTException(ret.ToString("x8").ToSKFMessage());
-                readBts.AddRange(cache.ToList());
+                readBts.AddRange(cache);
             }
             return readBts.ToArray();
         }
@@ -2076,7 +2076,7 @@ namespace BouncyCastle.PRINERA.Sign.UKey
             // methods.
             ECCPUBLICKEYBLOB eccpublickeyblob = new ECCPUBLICKEYBLOB();
             uint outlen = 0;
-            ret = SKF_Map.SKF_ExportPublicKey(phContainer, true, (byte[])null, out outlen);
+            ret = SKF_Map.SKF_ExportPublicKey(phContainer, true, null, out outlen);
             if (ret != 0)
                 throw new HTException(ret.ToString("x8").ToSKFMessage());
             ret = SKF_Map.SKF_ExportPublicKey(phContainer, true, out eccpublickeyblob, out outlen);

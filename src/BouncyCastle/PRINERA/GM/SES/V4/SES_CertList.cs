@@ -52,7 +52,7 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
                 {
                     return SES_CertList.GetInstance(type, Asn1Object.FromByteArray((byte[])obj));
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     throw new ArgumentException("unknown encoding in GetInstance()");
                 }

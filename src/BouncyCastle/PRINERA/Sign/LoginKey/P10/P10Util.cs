@@ -27,8 +27,7 @@ namespace BouncyCastle.PRINERA.Sign.LoginKey.P10
 			Pkcs10CertificationRequest pkcs10 = new Pkcs10CertificationRequest(
 						new SKFSignature(device, pin), subject,
 						HTUKeyBuisiness.GenECCKeyPair(device, pin), null);
-			string asd = Convert.ToBase64String(pkcs10.GetEncoded());
-			return asd;
+			return Convert.ToBase64String(pkcs10.GetEncoded());
 		}
 
 	}

@@ -76,9 +76,7 @@ namespace OFDSignature.PRINERA.GM.SES.V4
             tmp.Add(Cert);
             tmp.Add(SignAlgID);
             tmp.Add(SignedValue);
-            DerSequence signatureValue = new DerSequence(tmp);
-            
-            return signatureValue;
+            return new DerSequence(tmp);
         }
     }
     public class SES_SealInfo : Asn1Encodable
@@ -142,9 +140,7 @@ namespace OFDSignature.PRINERA.GM.SES.V4
             tmp.Add(ESID);
             tmp.Add(Property);
             tmp.Add(Picture);
-            DerSequence signatureValue = new DerSequence(tmp);
-
-            return signatureValue;
+            return new DerSequence(tmp);
         }
     }
 }
