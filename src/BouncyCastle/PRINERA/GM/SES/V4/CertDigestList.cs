@@ -1,9 +1,9 @@
 /*
- * Holds an ordered list of CertDigestObj entries and converts it to and from an ASN.1 sequence.
- * The sequence constructor turns each element into an entry through CertDigestObj.GetInstance, and
- * Encode writes the entries back in list order. The typed and untyped enumerators both walk the
- * same list. Equality and hash codes come from the DER encoding, so two lists are equal only when
- * their entries and their order match.
+ * Holds an ordered list of CertDigestObj entries and converts it to and from an ASN.1 sequence. The
+ * sequence constructor turns each element into an entry through CertDigestObj.GetInstance, and
+ * ToAsn1Object writes the entries back in list order. The typed and untyped enumerators both walk
+ * the same list. Equality and hash codes come from the DER encoding, so two lists are equal only
+ * when their entries and their order match.
  */
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Utilities;

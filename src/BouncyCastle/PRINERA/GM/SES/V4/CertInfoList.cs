@@ -1,7 +1,7 @@
 /*
  * Keeps an ordered list of octet strings and converts it to and from an ASN.1 sequence of them.
- * Parsing converts each element with Asn1OctetString.GetInstance, Encode emits the strings in list
- * order, and both enumerators walk the same list.
+ * Parsing converts each element with Asn1OctetString.GetInstance, ToAsn1Object emits the strings in
+ * list order, and both enumerators walk the same list.
  */
 using System;
 using System.Collections;

@@ -1,7 +1,7 @@
 /*
  * Collects ExtData entries in order and converts between that list and an ASN.1 sequence. Each
- * parsed element becomes an ExtData, and Encode writes the entries back in the same order, each as
- * its own three-element sequence.
+ * parsed element becomes an ExtData, and ToAsn1Object writes the entries back in the same order,
+ * each as its own three-element sequence.
  */
 using System;
 using System.Collections;

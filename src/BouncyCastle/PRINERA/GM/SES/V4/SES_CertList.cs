@@ -62,8 +62,8 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
         }
 
         /// <summary>
-        /// Returns Certs when it is set, otherwise CertDigestList. Encode writes whatever this
-        /// returns.
+        /// Returns Certs when it is set, otherwise CertDigestList. ToAsn1Object writes whatever
+        /// this returns.
         /// </summary>
         public Asn1Encodable Get()
         {

@@ -1,7 +1,7 @@
 /*
  * Holds a seal picture: an IA5 type string, the raw image bytes as an octet string, and an integer
  * width and height. It is read from a four-element DER sequence in the order type, data, width,
- * height. It is written back in that same order, so the reader and Encode must stay in step.
+ * height. It is written back in that same order, so the reader and ToAsn1Object must stay in step.
  */
 using Org.BouncyCastle.Asn1;
 using System;

@@ -1,7 +1,7 @@
 /*
  * Holds the seal header: an IA5 Id, an integer Version and an IA5 Vid, read from a three-element
  * sequence and written back as one. The constructor that takes values always sets Id to ESID.
- * Encode always writes ESID whatever Id holds, so a header read with another identifier is
+ * ToAsn1Object always writes ESID whatever Id holds, so a header read with another identifier is
  * re-encoded with ESID.
  */
 using Org.BouncyCastle.Asn1;
@@ -12,8 +12,8 @@ namespace BouncyCastle.PRINERA.GM.SES.V4
     public class SES_Header : Asn1Encodable
     {
         /// <summary>
-        /// V4 is version number 4. ESID is the identifier string that Encode writes into every
-        /// header.
+        /// V4 is version number 4. ESID is the identifier string that ToAsn1Object writes into
+        /// every header.
         /// </summary>
         public static readonly DerInteger V4 = new DerInteger(4);
         public static readonly DerIA5String ESID = new DerIA5String("ES");

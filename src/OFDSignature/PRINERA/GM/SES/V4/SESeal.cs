@@ -1,9 +1,9 @@
 /*
- * Maps the GM/T 0031-2014 electronic seal structure to BouncyCastle ASN.1 objects. SESeal holds
- * the seal information, the maker's certificate, the signature algorithm OID and the maker's
- * signature, and SES_SealInfo holds the header, seal ID, property and picture parts. Each type is
- * read from an ASN.1 sequence by position through GetInstance and written back by Encode in the
- * same order, so a parsed object re-encodes with its fields in their original order. Equality and
+ * Maps the GM/T 0031-2014 electronic seal structure to BouncyCastle ASN.1 objects. SESeal holds the
+ * seal information, the maker's certificate, the signature algorithm OID and the maker's signature,
+ * and SES_SealInfo holds the header, seal ID, property and picture parts. Each type is read from an
+ * ASN.1 sequence by position through GetInstance and written back by ToAsn1Object in the same
+ * order, so a parsed object re-encodes with its fields in their original order. Equality and
  * hashing follow the DER encoding.
  */
 using Org.BouncyCastle.Asn1;
